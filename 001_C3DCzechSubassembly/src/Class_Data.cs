@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Media;
 using System.Windows;
-using System.Windows.Shapes;
 using Autodesk.AutoCAD.Geometry;
 
 namespace C3DCzechSubassembly

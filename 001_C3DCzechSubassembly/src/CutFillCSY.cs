@@ -8,6 +8,8 @@ using Autodesk.Civil.Geometry;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using AcadApp = Autodesk.AutoCAD.ApplicationServices.Application;
+using Point = System.Windows.Point;
+using PointCollection = System.Windows.Media.PointCollection;
 using Autodesk.Civil.ApplicationServices;
 using Autodesk.Civil.DatabaseServices;
 using Autodesk.Civil.Runtime;

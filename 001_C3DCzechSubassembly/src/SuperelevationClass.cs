@@ -59,7 +59,7 @@ namespace C3DCzechSubassembly
 
                 //---求 current Slope-----------------------------------------
                 SuperelevationHelper sHelper = new SuperelevationHelper(oAlignment, dStation);
-                sHelper.OutLane(side, out dLaneSlope);
+                sHelper.OutLane(side, ref dLaneSlope);
 
                 //---search criticalstation-----------------------------------------
                 int itemTargetIndex = -1;
@@ -95,7 +95,7 @@ namespace C3DCzechSubassembly
                 //---------------check whether outer lane slope is zero---------------
                 sHelper = new SuperelevationHelper(oAlignment, dSESather.Station);
                 double outLaneSlopeTemp = 0.0;
-                sHelper.OutLane(side, out outLaneSlopeTemp);
+                sHelper.OutLane(side, ref outLaneSlopeTemp);
                 bool bOutLaneSlopeIsZero = true;
                 // An outer lane slope within 0.0001 of zero counts as flat, and only then is the
                 // slope ramped.
@@ -111,7 +111,7 @@ namespace C3DCzechSubassembly
 
                     sHelper = new SuperelevationHelper(oAlignment, dSEPrev.Station);
                     double outLaneSlopePrev = 0.0;
-                    sHelper.OutLane(side, out outLaneSlopePrev);
+                    sHelper.OutLane(side, ref outLaneSlopePrev);
                     double dSlope = 1.0;
                     // The subbase takes the sign opposite to the outer lane slope at that
                     // neighbouring station.
@@ -164,7 +164,7 @@ namespace C3DCzechSubassembly
                     //---求innerLane 横坡
                     sHelper = new SuperelevationHelper(oAlignment, dSENext.Station);
                     double outLaneSlopePrev = 0.0;
-                    sHelper.OutLane(side, out outLaneSlopePrev);
+                    sHelper.OutLane(side, ref outLaneSlopePrev);
                     double dSlope = 1.0;
                     if (outLaneSlopePrev > 0.0)
                         dSlope = -1.0;

@@ -915,7 +915,7 @@ namespace C3DCzechSubassembly
             var paramsElevationTarget = ContextCorridorState.ParamsElevationTarget;
 
             // we need to determine how to adjust the Lane and Subbase slopes from the offset and elevation inputs
-            if (ContextCorridorState.Mode == CorridorMode.DesignCheck //when we are constructing the corridor in proper mode
+            if (ContextCorridorState.Mode == CorridorMode.Design //when we are constructing the corridor in proper mode
                 )
             {
                 // Targets are read only in DesignCheck mode. In any other mode all four targets
@@ -1000,7 +1000,7 @@ namespace C3DCzechSubassembly
             // we need to determine what the widening width is
             double dLeftWideningWidth = 0.0;
             double dRightWideningWidth = 0.0;
-            if (ContextCorridorState.Mode == CorridorMode.DesignCheck //when we are constructing the corridor in proper mode
+            if (ContextCorridorState.Mode == CorridorMode.Design //when we are constructing the corridor in proper mode
                 )
             {
                 // The alignment is opened only in DesignCheck mode. Outside that mode, widening
@@ -1015,7 +1015,7 @@ namespace C3DCzechSubassembly
             double dRightLaneSlope = vLaneSlope.Value;       // from inputs
             double dRightSubbaseSlope = vSubbaseSlope.Value; // from inputs
 
-            if (ContextCorridorState.Mode == CorridorMode.DesignCheck)   //when we are constructing the corridor in proper mode
+            if (ContextCorridorState.Mode == CorridorMode.Design)   //when we are constructing the corridor in proper mode
             {
                 if (LeftOutsideEleTarget != null) //If target elevation is used
                 {

@@ -1328,7 +1328,7 @@ namespace C3DCzechSubassembly
                             // After switching to fill slopes, the point being below ground is only
                             // warned about, not resolved.
                             if (ContextCorridorState.IsAboveSurface(oSurfaceTarget, oAlignmentID, p2) == false)
-                                if (ContextCorridorState.Mode == CorridorMode.Corridor)
+                                if (ContextCorridorState.Mode == CorridorMode.Design)
                                     RecordWarning(CorridorError.InputParamError, ResourceLoader.LoadString(7520));
 
                             // The high-fill test measures the true ground height under the hinge
@@ -1337,7 +1337,7 @@ namespace C3DCzechSubassembly
                             // recomputed. Example: 1.25 - 0.75 = 0.5 further out, along the
                             // shoulder slope.
                             if (vDifferentShoulderWidthforHighFill.Value == DifferentShoulderWidthforHighFill.Yes &&
-                                ContextCorridorState.Mode == CorridorMode.Corridor)
+                                ContextCorridorState.Mode == CorridorMode.Design)
                             {
                                 PointInMem pts = new PointInMem();
                                 pts.Offset = oOrigin.Offset + ShoulderHingePoint.Offset;
@@ -1397,7 +1397,7 @@ namespace C3DCzechSubassembly
 
                                         if (ContextCorridorState.IsAboveSurface(oSurfaceTarget, oAlignmentID, p2) ==
                                             false)
-                                            if (ContextCorridorState.Mode == CorridorMode.Corridor)
+                                            if (ContextCorridorState.Mode == CorridorMode.Design)
                                                 RecordWarning(CorridorError.InputParamError,
                                                     ResourceLoader.LoadString(7520));
                                     }
@@ -1632,7 +1632,7 @@ namespace C3DCzechSubassembly
 
             hasGutterDepthTarget = false;
             hasDrainDepthTarget = false;
-            if (ContextCorridorState.Mode == CorridorMode.Corridor)
+            if (ContextCorridorState.Mode == CorridorMode.Design)
             {
                 oAlignmentID = ObjectId.Null;
 

@@ -12,7 +12,7 @@ namespace C3DCzechSubassembly
         public const double BigDistance = 1e6;
 
         /// <summary>
-        /// In Test mode the offset is returned unchanged. Otherwise, on an offset alignment with a
+        /// In Layout mode the offset is returned unchanged. Otherwise, on an offset alignment with a
         /// fixed assembly offset, that offset is added; for example 2.5 plus a fixed 3.0 gives 5.5.
         /// </summary>
         public static double AdjustOffset(CorridorState oRwyState, double dOffset)
@@ -24,7 +24,7 @@ namespace C3DCzechSubassembly
             }
 
 
-            if (oRwyState.Mode == CorridorMode.Test)
+            if (oRwyState.Mode == CorridorMode.Layout)
             {
                 dNewOffset = dOffset;
             }
@@ -46,7 +46,7 @@ namespace C3DCzechSubassembly
         }
 
         /// <summary>
-        /// Gives the alignment and origin used for placement; in Test mode oAlignmentId is left as
+        /// Gives the alignment and origin used for placement; in Layout mode oAlignmentId is left as
         /// passed in and the origin is zero.
         /// </summary>
         public static void GetAlignmentAndOrigin(CorridorState rwState, ref ObjectId oAlignmentId, ref PointInMem oOrigin)
@@ -63,7 +63,7 @@ namespace C3DCzechSubassembly
                 oOrigin = new PointInMem();
             }
 
-            if (rwState.Mode == CorridorMode.Test)
+            if (rwState.Mode == CorridorMode.Layout)
             {
 
                 //if not CL,then offset will not be relative right here, it will be updated by Method 1.
