@@ -25,5 +25,34 @@ namespace Tests
             Assert.Contains(cs.Shapes, s => s.Code == "Pave1" && s.Links.Length == 4);
             Assert.Empty(cs.Errors);
         }
+
+        [Fact]
+        public void NonPositiveWidthIsWarnedWithTheTableTextAndTheDefaultWidthIsDrawn()
+        {
+            CorridorState cs = Draw("DividedLaneOutsideSuperCSY", "Width=-1");
+            var warning = Assert.Single(cs.Errors);
+            Assert.Equal(CorridorErrorLevel.Warning, warning.Level);
+            Assert.Equal("Width must be greater than zero; the default value is used.", warning.Message);
+            Assert.Equal(7.75, PointCoded(cs, "ETW").Offset, 9);
+        }
+
+        [Fact]
+        public void UndividedLaneOutputsCarryDisplayNamesFromTheStringTable()
+        {
+            CorridorState cs = Draw("UndividedLaneOutsideSuperCSY");
+            var outputs = cs.ParamsDouble.Where(p => p.Access == ParamAccessType.Output).ToList();
+            Assert.Equal(12, outputs.Count);
+            Assert.All(outputs, p => Assert.Equal(p.Key, p.DisplayName));
+        }
+
+        [Fact]
+        public void ResourceLoaderThrowsForANumberThatIsNotInTheTable()
+        {
+            var load = typeof(C3DCzechSubassembly.SubassemblyBase).Assembly.GetType("C3DCzechSubassembly.ResourceLoader")
+                .GetMethod("LoadString", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            Assert.Equal("Daylight Surface", load.Invoke(null, new object[] { 1500 }));
+            var ex = Assert.Throws<System.Reflection.TargetInvocationException>(() => load.Invoke(null, new object[] { 4242 }));
+            Assert.IsType<System.ComponentModel.Win32Exception>(ex.InnerException);
+        }
     }
 }
