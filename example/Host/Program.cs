@@ -134,7 +134,7 @@ namespace Host
             foreach (var s in cs.Shapes)
                 Console.WriteLine("  " + s.Code + " links " + string.Join(" ", s.Links.Select(l => l == null ? "-" : l.Index.ToString(Inv))));
             Console.WriteLine("Output parameters:");
-            foreach (var p in cs.ParamsDouble.Where(p => p.Access == ParamAccessType.Output))
+            foreach (var p in cs.ParamsDouble.Where(p => p.Access != ParamAccessType.Input))
                 Console.WriteLine(string.Format(Inv, "  {0} ({1}) = {2:0.0000}", p.Key, p.DisplayName, p.Value));
             Console.WriteLine("Errors:");
             foreach (var e in cs.Errors)
