@@ -80,9 +80,8 @@ namespace C3DCzechSubassembly
         public bool initTableFromXmlFile()
         {
             string wideningTableXmlFilePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
-            // Cuts the 6-character "file:\" prefix that the CodeBase directory carries, leaving a
-            // plain file path.
-            wideningTableXmlFilePath = wideningTableXmlFilePath.Substring(6, wideningTableXmlFilePath.Length - 6);
+            // The CodeBase is a file URI; its local path gives the folder on Windows and elsewhere.
+            wideningTableXmlFilePath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
             wideningTableXmlFilePath += "\\WideningTable.xml";
 
             if (File.GetLastWriteTimeUtc(wideningTableXmlFilePath).Equals(ConfigFileLastWriteTimeUtc))
