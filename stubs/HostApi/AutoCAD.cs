@@ -68,11 +68,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
         private readonly long _handle;
         public ObjectId(long handle) { _handle = handle; }
         public static ObjectId Null => new ObjectId(0);
-        public bool IsNull => _handle == 0;
         public override string ToString() => "(" + _handle + ")";
     }
 
-    public enum OpenMode { ForRead, ForWrite, ForNotify }
+    public enum OpenMode { ForRead, ForWrite }
 
     public class DBObject
     {

@@ -93,9 +93,16 @@ namespace Autodesk.Civil.DatabaseServices
         public string Code { get; internal set; }
     }
 
-    public class PointCollection : IEnumerable<Point>
+    /// <summary>The items of one kind drawn into the section, in the order added.</summary>
+    public abstract class CorridorItems<T> : IEnumerable<T>
     {
-        private readonly List<Point> _items = new List<Point>();
+        protected readonly List<T> _items = new List<T>();
+        public IEnumerator<T> GetEnumerator() => _items.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public class PointCollection : CorridorItems<Point>
+    {
         internal double Station;
         public Point Add(double offset, double elevation, params string[] codes)
         {
@@ -103,13 +110,10 @@ namespace Autodesk.Civil.DatabaseServices
             _items.Add(p);
             return p;
         }
-        public IEnumerator<Point> GetEnumerator() => _items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class LinkCollection : IEnumerable<Link>
+    public class LinkCollection : CorridorItems<Link>
     {
-        private readonly List<Link> _items = new List<Link>();
         public Link Add(Point startPoint, Point endPoint, params string[] codes) =>
             Add(startPoint, endPoint, codes, CorridorLinkDisplay.Normal);
         public Link Add(Point startPoint, Point endPoint, string[] codes, CorridorLinkDisplay display)
@@ -118,21 +122,16 @@ namespace Autodesk.Civil.DatabaseServices
             _items.Add(l);
             return l;
         }
-        public IEnumerator<Link> GetEnumerator() => _items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class ShapeCollection : IEnumerable<Shape>
+    public class ShapeCollection : CorridorItems<Shape>
     {
-        private readonly List<Shape> _items = new List<Shape>();
         public Shape Add(Link[] links, string code)
         {
             var s = new Shape { Links = links.ToArray(), Code = code };
             _items.Add(s);
             return s;
         }
-        public IEnumerator<Shape> GetEnumerator() => _items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class SampledSectionLink

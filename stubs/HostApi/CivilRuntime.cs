@@ -39,7 +39,7 @@ namespace Autodesk.Civil.Runtime
 
     public enum TypeInfoLong { None }
 
-    public enum ParamLogicalNameType { None = 0, Surface = 1, Alignment = 2, Profile = 3, OffsetTarget = 4, ElevationTarget = 5, Point = 6 }
+    public enum ParamLogicalNameType { None = 0, Surface = 1, OffsetTarget = 4, ElevationTarget = 5 }
 
     public interface IParam
     {

@@ -69,7 +69,6 @@ namespace Autodesk.AutoCAD.Geometry
 
     public class Tolerance
     {
-        public double EqualPoint { get; } = 1e-10;
     }
 
     public enum OffsetCurveExtensionType { Fillet, Chamfer, Extend }
