@@ -53,7 +53,7 @@ namespace Autodesk.Civil.DatabaseServices
             offset = northing;
         }
 
-        /// <summary>Both alignments run along X, so the distance is the difference of their Y positions.</summary>
+        /// <summary>The drawing holds one alignment, so the other one is this one: distance 0 at the same station.</summary>
         public void DistanceToAlignment(double station, Alignment alignmentTo, AlignmentSide side, ref double distance, ref double stationOnAlignmentTo)
         {
             distance = 0;

@@ -93,11 +93,11 @@ namespace Autodesk.Civil.DatabaseServices
         public string Code { get; internal set; }
     }
 
-    /// <summary>The items of one kind drawn into the section, in the order added.</summary>
+    /// <summary>Items of one kind, in the order added.</summary>
     public abstract class CorridorItems<T> : IEnumerable<T>
     {
-        protected readonly List<T> _items = new List<T>();
-        public IEnumerator<T> GetEnumerator() => _items.GetEnumerator();
+        internal readonly List<T> Items = new List<T>();
+        public IEnumerator<T> GetEnumerator() => Items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
@@ -106,8 +106,8 @@ namespace Autodesk.Civil.DatabaseServices
         internal double Station;
         public Point Add(double offset, double elevation, params string[] codes)
         {
-            var p = new Point { Offset = offset, Elevation = elevation, Codes = codes, Index = _items.Count, Station = Station };
-            _items.Add(p);
+            var p = new Point { Offset = offset, Elevation = elevation, Codes = codes, Index = Items.Count, Station = Station };
+            Items.Add(p);
             return p;
         }
     }
@@ -118,8 +118,8 @@ namespace Autodesk.Civil.DatabaseServices
             Add(startPoint, endPoint, codes, CorridorLinkDisplay.Normal);
         public Link Add(Point startPoint, Point endPoint, string[] codes, CorridorLinkDisplay display)
         {
-            var l = new Link { Points = new[] { startPoint, endPoint }, Codes = codes, Display = display, Index = _items.Count };
-            _items.Add(l);
+            var l = new Link { Points = new[] { startPoint, endPoint }, Codes = codes, Display = display, Index = Items.Count };
+            Items.Add(l);
             return l;
         }
     }
@@ -129,7 +129,7 @@ namespace Autodesk.Civil.DatabaseServices
         public Shape Add(Link[] links, string code)
         {
             var s = new Shape { Links = links.ToArray(), Code = code };
-            _items.Add(s);
+            Items.Add(s);
             return s;
         }
     }
@@ -140,11 +140,8 @@ namespace Autodesk.Civil.DatabaseServices
         public double StartPointElevation { get; internal set; }
     }
 
-    public class SampledSectionLinkCollection : IEnumerable<SampledSectionLink>
+    public class SampledSectionLinkCollection : CorridorItems<SampledSectionLink>
     {
-        internal readonly List<SampledSectionLink> Items = new List<SampledSectionLink>();
-        public IEnumerator<SampledSectionLink> GetEnumerator() => Items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     /// <summary>An offset target: a line parallel to the alignment at a given offset.</summary>
@@ -249,12 +246,9 @@ namespace Autodesk.Civil.DatabaseServices
         public Dictionary<SuperelevationCrossSegmentType, double> CrossSlopes { get; } = new Dictionary<SuperelevationCrossSegmentType, double>();
     }
 
-    public class SuperelevationCriticalStationCollection : IEnumerable<SuperelevationCriticalStation>
+    public class SuperelevationCriticalStationCollection : CorridorItems<SuperelevationCriticalStation>
     {
-        internal readonly List<SuperelevationCriticalStation> Items = new List<SuperelevationCriticalStation>();
         /// <summary>host</summary>
         public void Add(SuperelevationCriticalStation station) { Items.Add(station); }
-        public IEnumerator<SuperelevationCriticalStation> GetEnumerator() => Items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 }
