@@ -34,6 +34,18 @@ namespace Tests
             string output = RunHost("Kolej");
             Assert.True(File.Exists(proxy));
             Assert.Contains("Draw: Kolej, fa56e29e0c08401cbf4230e2f0da0461.xaml, version 10.4.442.0", output);
+
+            // A deployed machine may have the library without the template: the library is loaded as it is.
+            string template = Path.Combine(dir, "ProxyDllTemplate.tpl");
+            File.Move(template, template + ".away");
+            try
+            {
+                Assert.Contains("Draw: Kolej", RunHost("Kolej"));
+            }
+            finally
+            {
+                File.Move(template + ".away", template);
+            }
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.CodeDom.Compiler;
 using System.Reflection;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Microsoft.CSharp;
 namespace Subassembly
@@ -13,8 +14,8 @@ namespace Subassembly
 
         /// <summary>
         /// Builds the proxy library when it is missing or its write time is earlier than the
-        /// template's, then loads it. If the library exists but the template is gone, it returns
-        /// without loading, so every public method later fails on null method handles.
+        /// template's, then loads it. If the library exists but the template is gone, the existing
+        /// library is loaded as it is.
         /// </summary>
         static Kolej()
         {
@@ -33,7 +34,6 @@ namespace Subassembly
                     DateTime codeDatTime = File.GetLastWriteTime(codeFile);
                     if (dllDatTime < codeDatTime) compileCode = true;
                 }
-                else return;
             }
 
             if (compileCode)
@@ -61,8 +61,8 @@ namespace Subassembly
         {
             try
             {
-                // Any load or lookup failure is swallowed, leaving the handles null; the type name
-                // must match the namespace the template produces.
+                // A load or lookup failure is thrown with its cause; the type name must match the
+                // namespace the template produces.
                 Assembly SubassemblyDll = Assembly.LoadFrom(dllFile);
                 Type type = SubassemblyDll.GetType("Autodesk.SubassemblyComposer.CivilRuntime.Kolej", true);
                 _DrawMethod = type.GetMethod("Draw");
@@ -71,7 +71,10 @@ namespace Subassembly
                 _GetOutputParametersMethod = type.GetMethod("GetOutputParameters");
                 _subassemblyProxy = Activator.CreateInstance(type);
             }
-            catch (Exception){}
+            catch (Exception ex)
+            {
+                throw new ApplicationException("Failed to load the proxy library " + dllFile, ex);
+            }
         }
 
         private static void CompileCodes(string sourceCodes, string[] assembliesReferenced, string outputDLLPath)
@@ -88,7 +91,7 @@ namespace Subassembly
                 {
                     // Throwing here from the static constructor makes this class unusable for the
                     // life of the process.
-                    throw new ApplicationException("Failed to compile assembly from source!" + cr.Errors.ToString());
+                    throw new ApplicationException("Failed to compile assembly from source!" + string.Join(Environment.NewLine, cr.Errors.Cast<CompilerError>()));
                 }
             }
         }
