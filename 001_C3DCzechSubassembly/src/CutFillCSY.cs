@@ -1490,8 +1490,6 @@ namespace C3DCzechSubassembly
             double dVert = 0.0;
             calcSoil_H_V(ref dHoriz, ref dVert, vDitchForeslopeSlope.Value);
             targetDaylightPoint.Elevation -= (vMaximumElevationofSubbaseDaylightPointaboveSurfaceforCut.Value + dVert);
-            if (vSide.Value == PlacementSide.Left)
-                ContextCorridorState.Points.Add(ContextCorridorState.CurrentOffset - targetDaylightPoint.Offset, targetDaylightPoint.Elevation - ContextCorridorState.CurrentElevation, "ROZH");
             // When Daylight Point is above surface then is FILL other ways is CUT
             if (ContextCorridorState.IsAboveSurface(oDaylightSurfaceId, oBaselineAlignmentId, targetDaylightPoint))
             {
