@@ -64,6 +64,18 @@ namespace Tests
         }
 
         [Fact]
+        public void SplitAtAPointOnAnEdgeKeepsBothEndsAndJoinsTheHalvesThere()
+        {
+            var path = new SubassemblyPath();
+            path.Add(0, 0);
+            path.Add(10, 0);
+            path.Add(10, 10);
+            path.SplitByPointOnEdge(new PointOnEdge { VertexIndex = 1, Parameter = 0.5 }, out var before, out var after);
+            Assert.Equal(new[] { new WPoint(0, 0), new WPoint(10, 0), new WPoint(10, 5) }, before.GetPointCollection());
+            Assert.Equal(new[] { new WPoint(10, 5), new WPoint(10, 10) }, after.GetPointCollection());
+        }
+
+        [Fact]
         public void RoundingPathRunsOnTheArcTangentToBothSides()
         {
             var path = SubassemblyPath.CreateRoundingPath(new WPoint(0, 0), new WPoint(10, 0), new WPoint(10, 10), 5);
@@ -82,6 +94,7 @@ namespace Tests
                 polyline.Add(p);
             var hit = Algorithm.Intersect(new LineSegment2d(new Point2d(5, -5), new Point2d(5, 20)), polyline);
             Assert.Equal(new Point2d(5, 10), hit.Single());
+            Assert.Equal(new Point2d(10, 5), Algorithm.Intersect(new Ray2d(new Point2d(20, 5), new Vector2d(-1, 0)), polyline));
             Assert.Empty(Algorithm.Intersect(new LineSegment2d(new Point2d(20, -5), new Point2d(20, 20)), polyline));
             Assert.Throws<SubassemblyException>(() => Algorithm.Intersect(new Ray2d(new Point2d(20, 5), new Vector2d(1, 0)), polyline));
         }

@@ -29,7 +29,7 @@ namespace C3DCzechSubassembly
             {
                 var p = new LineSegment2d(points[n], points[n + 1]);
                 var r2 = r.IntersectWith(p);
-                if (r2.Length > 0)
+                if (r2 != null && r2.Length > 0)
                 {
                     return r2[0];
                 }
@@ -49,7 +49,7 @@ namespace C3DCzechSubassembly
             {
                 var p = new LineSegment2d(points[n], points[n + 1]);
                 var r = ls.IntersectWith(p);
-                if (r.Length > 0) return r;
+                if (r != null && r.Length > 0) return r;
 
             }
 

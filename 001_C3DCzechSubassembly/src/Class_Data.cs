@@ -109,10 +109,12 @@ namespace C3DCzechSubassembly
                 double Len = oPointS.DistanceTo(oIntPoint.Value);
 
                 Autodesk.AutoCAD.DatabaseServices.Line oLine = new Autodesk.AutoCAD.DatabaseServices.Line(oPointS, oPointE);
+                double lineLength = oLine.Length;
+                oLine.Dispose();
                 // Rejects hits beyond the end point so that only the finite segment counts. For a
                 // start point at distance 0 and a segment of length 5, a hit at distance 6 is
                 // discarded.
-                if (Len <= oLine.Length)
+                if (Len <= lineLength)
                 {
                     double dMyX = 0;
                     double dMyY = 0;
@@ -158,7 +160,9 @@ namespace C3DCzechSubassembly
                 double Len = oPointS.DistanceTo(oIntPoint.Value);
 
                 Autodesk.AutoCAD.DatabaseServices.Line oLine = new Autodesk.AutoCAD.DatabaseServices.Line(oPointS, oPointE);
-                if (Len <= oLine.Length)
+                double lineLength = oLine.Length;
+                oLine.Dispose();
+                if (Len <= lineLength)
                 {
                     double dMyX = 0;
                     double dMyY = 0;

@@ -395,7 +395,7 @@ namespace C3DCzechSubassembly
         internal System.Windows.Point GetPointOnEdge(PointOnEdge poe)
         {
             // VertexIndex + 1 is read below, so the last valid index is VertexCount - 2.
-            if (poe.VertexIndex < 0 || poe.VertexIndex > VertexCount) throw new ArgumentException();
+            if (poe.VertexIndex < 0 || poe.VertexIndex > VertexCount - 2) throw new ArgumentException();
 
             System.Windows.Point pt1 = VertexAt(poe.VertexIndex);
             System.Windows.Point pt2 = VertexAt(poe.VertexIndex + 1);
@@ -413,9 +413,8 @@ namespace C3DCzechSubassembly
             before = new SubassemblyPath();
             after = new SubassemblyPath();
 
-            // The loop stops before the last vertex, so the final vertex goes into neither half,
-            // and the split point is not added to after.
-            for (int i = 0; i < VertexCount - 1; ++i)
+            // The split point ends before and starts after, so the two halves meet there.
+            for (int i = 0; i < VertexCount; ++i)
             {
                 PathVetex pt = _vertexList[i];
                 if (i < poe.VertexIndex)
@@ -425,8 +424,9 @@ namespace C3DCzechSubassembly
                 else if (i == poe.VertexIndex)
                 {
                     before._vertexList.Add(pt);
-                    // The split point is added to before with empty codes.
+                    // The split point is added to both halves with empty codes.
                     before.Add(GetPointOnEdge(poe));
+                    after.Add(GetPointOnEdge(poe));
                 }
                 else
                 {

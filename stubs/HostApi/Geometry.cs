@@ -94,6 +94,7 @@ namespace Autodesk.AutoCAD.Geometry
             return new[] { w.Cross(e) / den, w.Cross(d) / den };
         }
 
+        /// <summary>The crossing within the bounds given; null when there is none, as every IntersectWith answers.</summary>
         internal static Point2d[] Hit(Point2d p, Vector2d d, bool pBounded, bool pRay, Point2d q, Vector2d e, bool qBounded, bool qRay)
         {
             double[] t = Meet(p, d, q, e);
@@ -101,16 +102,12 @@ namespace Autodesk.AutoCAD.Geometry
             if (t == null
                 || ((pBounded || pRay) && t[0] < -eps) || (pBounded && t[0] > 1 + eps)
                 || ((qBounded || qRay) && t[1] < -eps) || (qBounded && t[1] > 1 + eps))
-                return new Point2d[0];
+                return null;
             return new[] { p.Add(d * t[0]) };
         }
 
         /// <summary>Null when the lines are parallel.</summary>
-        public Point2d[] IntersectWith(Line2d line)
-        {
-            Point2d[] hit = Hit(Start, Direction, false, false, line.Start, line.Direction, false, false);
-            return hit.Length == 0 ? null : hit;
-        }
+        public Point2d[] IntersectWith(Line2d line) => Hit(Start, Direction, false, false, line.Start, line.Direction, false, false);
 
         public Point2d[] IntersectWith(Line2d line, Tolerance tolerance) => IntersectWith(line);
     }
@@ -207,15 +204,17 @@ namespace Autodesk.AutoCAD.DatabaseServices
 {
     using Autodesk.AutoCAD.Geometry;
 
-    public class Line
+    public class Line : IDisposable
     {
         private readonly Point3d _start, _end;
         public Line(Point3d pointer1, Point3d pointer2) { _start = pointer1; _end = pointer2; }
         public double Length => _start.DistanceTo(_end);
+        /// <summary>The host frees the native object here; the stand-in holds none.</summary>
+        public void Dispose() { }
     }
 
     /// <summary>A circle in a plane parallel to XY; the parameter is the angle in radians from the X axis.</summary>
-    public class Circle
+    public class Circle : IDisposable
     {
         private readonly Point3d _center;
         private readonly double _radius;
@@ -224,5 +223,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public double EndParam => 2 * Math.PI;
         public Point3d GetPointAtParameter(double value) =>
             new Point3d(_center.X + _radius * Math.Cos(value), _center.Y + _radius * Math.Sin(value), _center.Z);
+        public void Dispose() { }
     }
 }
