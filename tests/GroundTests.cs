@@ -24,6 +24,9 @@ namespace Tests
             Assert.DoesNotContain(cut.Points, p => p.Codes.Contains("Daylight_Fill"));
             double offset = cut.ParamsDouble.Value("Daylight Offset"), elevation = cut.ParamsDouble.Value("Daylight Elevation");
             Assert.Equal(101 + offset / 10, elevation, 6);
+            // On the left, attached at offset -5: the output is absolute, the point relative to the attachment.
+            var left = Design("CutFillCSY", "Offset=-5", "Side=1", "Ground=-100:111,0:101,100:91");
+            Assert.Equal(-5 + SubassemblyTests.PointCoded(left, "Daylight").Offset, left.ParamsDouble.Value("Daylight Offset"), 9);
 
             var fill = Design("CutFillCSY", "Ground=-100:97,100:97");
             Assert.Contains(fill.Points, p => p.Codes.Contains("Daylight_Fill"));
@@ -36,6 +39,14 @@ namespace Tests
         {
             var cs = Design("CutFillCSY", "Ground=-100:102,100:102", "Target.Ditch Depth=99", "TopsoilDepth=0");
             Assert.Equal(99 - 100, SubassemblyTests.PointCoded(cs, "Ditch_Bottom").Elevation, 9);
+        }
+
+        [Fact]
+        public void CutFillWhoseSlopesMissTheGroundEndsAtTheLastSlopePoint()
+        {
+            var cs = Design("CutFillCSY", "Ground=-1000:-100,1000:-100");
+            Assert.Contains(cs.Errors, e => e.Message == "The fill slopes do not meet the daylight surface; the last slope point is used.");
+            Assert.Equal(-106, SubassemblyTests.PointCoded(cs, "Daylight_Fill").Elevation, 9);
         }
 
         [Fact]
@@ -62,6 +73,10 @@ namespace Tests
             Assert.Equal(0.75, SubassemblyTests.PointCoded(fill, "USP12").Offset, 9);
             // More than MinimumHeightOfHighFill (4) down to the ground along the fill slope: the wider shoulder.
             Assert.Equal(1.25, SubassemblyTests.PointCoded(Design("UnpavedShoulderCSY", "Ground=-100:94,100:94"), "USP12").Offset, 9);
+            // Ground falling away faster than the fill slope: no height to measure, so no widening.
+            var away = Design("UnpavedShoulderCSY", "Ground=-100:99,0:99,100:0");
+            Assert.Empty(away.Errors);
+            Assert.Equal(0.75, SubassemblyTests.PointCoded(away, "USP12").Offset, 9);
         }
 
         private static CorridorState GroundState(out ObjectId surfaceId, out Surface surface, params double[] section)

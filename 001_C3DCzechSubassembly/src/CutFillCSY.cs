@@ -302,9 +302,9 @@ namespace C3DCzechSubassembly
                 double sign = 1;
                 if (vSide.Value == PlacementSide.Left)
                     sign = -1;
-                // On the left side the result is negated so the reported offset carries the sign
-                // of the side.
-                pd = daramD.Add("Daylight Offset", sign * (oOrigin.Offset + oDaylightPoint.X));
+                // On the left side the local X is negated so the reported offset carries the sign
+                // of the side; the origin offset is already absolute.
+                pd = daramD.Add("Daylight Offset", oOrigin.Offset + sign * oDaylightPoint.X);
                 if (pd != null)
                 {
                     pd.Access = ParamAccessType.Write;
@@ -720,6 +720,7 @@ namespace C3DCzechSubassembly
                                     }
                                     #endregion
                                 }
+                                tmpArc.Dispose();
 
                                 // The control point lies roundLength back from interPt along the
                                 // dropped segment, so the arc starts on the slope and ends on the
@@ -936,8 +937,8 @@ namespace C3DCzechSubassembly
             ///////////////////////////
             double topsoilDepth = vTopsoilDepth.Value;
             SubassemblyPath topSoilPath = fillPath.GetOffsetPath(-topsoilDepth);
-            // The topsoil is trimmed to start below the hinge at X = 0. This runs after mirroring,
-            // so on the left side the path lies at negative X.
+            // The topsoil is trimmed to start below the hinge at X = 0. MirrorX only sets the
+            // transform applied at Draw, so the vertices here are still unmirrored.
             topSoilPath = TrimPathStartPoint(topSoilPath, 0.0);
 
             // Fill path code
@@ -1072,6 +1073,7 @@ namespace C3DCzechSubassembly
             if (!hasEvaluated) // if not hadEvaluated, use [point3, point4] as rays to intersect the daylight surface
             {
                 intersectionPt = pointlist[pointlist.Count - 1];
+                rayBaseIndex = pointlist.Count - 1;
                 RecordError(CorridorError.None, ResourceLoader.LoadString(1509));
             }
             // Builds the full segment vectors before the crossing, then one partial vector from
@@ -1314,6 +1316,7 @@ namespace C3DCzechSubassembly
                     #endregion
                      
                 }
+                tmpArc.Dispose();
                 
                 Vector2d vec = endPoint.ToAcadPoint().GetVectorTo(prePt.ToAcadPoint()).GetNormal();
 

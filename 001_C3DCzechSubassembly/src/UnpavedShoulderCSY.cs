@@ -263,7 +263,8 @@ namespace C3DCzechSubassembly
 
         protected override void DrawImplement()
         {
-            CheckAndOverwriteParameters();
+            if (!CheckAndOverwriteParameters())
+                return;
 
             PointCollection oPts = ContextCorridorState.Points;
             LinkCollection oLks = ContextCorridorState.Links;
@@ -886,7 +887,7 @@ namespace C3DCzechSubassembly
                 LineSegment2d pSeg2d = new LineSegment2d(p1, p2);
 
                 // Only the first crossed segment is split. If no segment is crossed, point 6 stays
-                // unset and the links that use it below will fail.
+                // unset and the shoulder is not drawn.
                 Point2d[] oPts2D = pSeg2d.IntersectWith(dLineSeg);
 
                 if (oPts2D != null && oPts2D.Length > 0)
@@ -904,6 +905,13 @@ namespace C3DCzechSubassembly
                 }
 
                 oLk0.Add(oLk1[i]);
+            }
+
+            if (oPt[6] == null)
+            {
+                RecordError(CorridorError.StrokeFailed,
+                    ResourceLoader.LoadString(7516));
+                return;
             }
 
             oLk0.Add(oLks.Add(oPt[6], oPt[8], "USL01"));
@@ -1089,7 +1097,8 @@ namespace C3DCzechSubassembly
                 Point2d cPoint1 = new Point2d(oPt[21].Offset, oPt[21].Elevation);
                 Point2d cPoint2 = new Point2d(oPt[21].Offset, oPt[21].Elevation - 50.0d);
                 ls1 = new Line2d(cPoint1, cPoint2);
-                Point2d nCenterPoint = new Point2d(oPt[30].Offset, oPt[30].Elevation);
+                // Point 7, drawn in every branch, lies on the daylight line through point 26.
+                Point2d nCenterPoint = new Point2d(oPt[7].Offset, oPt[7].Elevation);
                 Point2d nEndPoint = new Point2d(oPt[26].Offset, oPt[26].Elevation);
                 Point2d nEndRayPoint = nCenterPoint.Add(
                     nCenterPoint.GetVectorTo(nEndPoint).GetNormal() * 50);
@@ -1213,10 +1222,10 @@ namespace C3DCzechSubassembly
             }
             else //Corridor --- MODE
             {
-                // An elevation target for the gutter bottom takes precedence over the fixed gutter
-                // depth. The point is placed where the cut slope from the hinge reaches that
-                // absolute elevation, lowered by the topsoil.
-                if (hasGutterDepthTarget)
+                // With a gutter, an elevation target for the gutter bottom takes precedence over
+                // the fixed gutter depth. The point is placed where the cut slope from the hinge
+                // reaches that absolute elevation, lowered by the topsoil.
+                if (hasGutterDepthTarget && vCreateGutter.Value == CreateGutter.Yes)
                 {
                     p.Elevation = dGutterBottomEleFromTarget - oOrigin.Elevation - soil_V;
                     p.Offset = ShoulderHingePoint.Offset + Math.Abs((dGutterBottomEleFromTarget - (oOrigin.Elevation + ShoulderHingePoint.Elevation)) / DaylightSlope) * vFlip;
@@ -1345,12 +1354,12 @@ namespace C3DCzechSubassembly
                                 pts.Station = ContextCorridorState.CurrentStation;
                                 bool flipBool = vFlip > 0.0 ? true : false;
                                 PointInMem ptss = new PointInMem();
-                                // IntersectSurface is cast without a null check, so a slope that
-                                // never meets the surface fails here.
+                                // A slope that never meets the surface gives no height, so the
+                                // shoulder keeps its width.
                                 ptss = (PointInMem)ContextCorridorState.IntersectSurface(oSurfaceTarget, oAlignmentID,
                                     pts, flipBool,
                                     DaylightSlope);
-                                double height = pts.Elevation - ptss.Elevation;
+                                double height = ptss == null ? 0.0 : pts.Elevation - ptss.Elevation;
 
                                 if (height > vMinimumHeightOfHighFill.Value)
                                 {
@@ -1858,9 +1867,8 @@ namespace C3DCzechSubassembly
                 oParam.DisplayName = "7512";
             }
 
-            // This reports 0 when the enum value is Yes, which is 0, and 1 for No, which is
-            // opposite to the option's wording.
-            ParamLong oLParam = oLgParam.Add("Gutter Created", (int)vCreateGutter.Value == 0 ? 0 : 1);
+            // 1 when this draw built a gutter (asked for and in cut), otherwise 0.
+            ParamLong oLParam = oLgParam.Add("Gutter Created", isGutter ? 1 : 0);
             if (oLParam != null)
             {
                 oLParam.Access = ParamAccessType.Output;

@@ -118,6 +118,8 @@ namespace Autodesk.Civil.DatabaseServices
             Add(startPoint, endPoint, codes, CorridorLinkDisplay.Normal);
         public Link Add(Point startPoint, Point endPoint, string[] codes, CorridorLinkDisplay display)
         {
+            if (startPoint == null || endPoint == null)
+                throw new ArgumentNullException(startPoint == null ? "startPoint" : "endPoint");
             var l = new Link { Points = new[] { startPoint, endPoint }, Codes = codes, Display = display, Index = Items.Count };
             Items.Add(l);
             return l;
