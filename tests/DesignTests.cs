@@ -1,4 +1,7 @@
+using System.IO;
 using System.Linq;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.Civil.ApplicationServices;
 using Autodesk.Civil.DatabaseServices;
 using Autodesk.Civil.Runtime;
 using C3DCzechSubassembly;
@@ -49,24 +52,60 @@ namespace Tests
         }
 
         [Fact]
-        public void SuperelevationRampsTheSubbaseSlopeOverTenStationsAroundTheEndOfNormalCrown()
+        public void MedianLaneSlopesComeFromSuperelevationAndOtherwiseFromTheLaneInputs()
+        {
+            // The left EPS_Pave2 point lies the extension out from MP01 along the lane slope.
+            double LeftLaneSlope(CorridorState cs)
+            {
+                var eps = cs.Points.First(p => p.Codes.Contains("EPS_Pave2"));
+                var corner = cs.Points.First(p => p.Codes.Contains("MP01"));
+                return (eps.Elevation - corner.Elevation) / (eps.Offset - corner.Offset);
+            }
+            Assert.Equal(0.025, LeftLaneSlope(SubassemblyTests.Draw("MedianCSY")), 9);
+            Assert.Equal(0.04, LeftLaneSlope(Design("MedianCSY", "SE=0:StartNormalCrownTangent:0.04:0.04")), 9);
+        }
+
+        private static Alignment WithCriticalStations(params (double station, SECriticalStationType type, double slope)[] stations)
         {
             var alignment = new Alignment(0, 1000, new double[0][]);
-            foreach (var (station, type, slope) in new[] { (0.0, SECriticalStationType.StartNormalCrownTangent, -0.025),
-                (100.0, SECriticalStationType.EndNormalCrownTangent, 0.0), (150.0, SECriticalStationType.StartDevelopSuperelevation, -0.025) })
+            foreach (var (station, type, slope) in stations)
             {
                 var critical = new SuperelevationCriticalStation(station, type);
                 critical.CrossSlopes[SuperelevationCrossSegmentType.RightOutLaneCrossSlope] = slope;
                 alignment.SuperelevationCriticalStations.Add(critical);
             }
-            var superelevation = new SuperelevationClass();
-            foreach (var (station, lane, subbase) in new[] { (80.0, -0.005, -0.03), (95.0, -0.00125, -0.015), (105.0, -0.0025, -0.015), (120.0, -0.01, -0.03) })
+            return alignment;
+        }
+
+        private static void AssertSlopes(Alignment alignment, params (double station, double lane, double subbase)[] expected)
+        {
+            foreach (var (station, lane, subbase) in expected)
             {
                 double laneSlope = 0, subbaseSlope = -0.03;
-                superelevation.getSlope(alignment, station, AlignmentSide.Right, -0.03, ref laneSlope, ref subbaseSlope);
+                new SuperelevationClass().getSlope(alignment, station, AlignmentSide.Right, -0.03, ref laneSlope, ref subbaseSlope);
                 Assert.Equal(lane, laneSlope, 9);
                 Assert.Equal(subbase, subbaseSlope, 9);
             }
+        }
+
+        [Fact]
+        public void SuperelevationRampsTheSubbaseSlopeOverTenStationsAroundTheEndOfNormalCrown()
+        {
+            AssertSlopes(WithCriticalStations((0.0, SECriticalStationType.StartNormalCrownTangent, -0.025),
+                (100.0, SECriticalStationType.EndNormalCrownTangent, 0.0), (150.0, SECriticalStationType.StartDevelopSuperelevation, -0.025)),
+                (80.0, -0.005, -0.03), (95.0, -0.00125, -0.015), (105.0, -0.0025, -0.015), (120.0, -0.01, -0.03));
+        }
+
+        [Fact]
+        public void SuperelevationRampsWithNoStationBesideTheEndOfNormalCrownAndWithStationsSharingAStation()
+        {
+            AssertSlopes(WithCriticalStations((100.0, SECriticalStationType.EndNormalCrownTangent, 0.0),
+                (150.0, SECriticalStationType.StartDevelopSuperelevation, -0.025)), (95.0, 0.0, -0.015));
+            AssertSlopes(WithCriticalStations((0.0, SECriticalStationType.StartNormalCrownTangent, -0.025),
+                (100.0, SECriticalStationType.EndNormalCrownTangent, 0.0)), (105.0, 0.0, -0.015));
+            AssertSlopes(WithCriticalStations((0.0, SECriticalStationType.StartNormalCrownTangent, -0.025),
+                (100.0, SECriticalStationType.StartTransition, 0.0), (100.0, SECriticalStationType.EndNormalCrownTangent, 0.0),
+                (150.0, SECriticalStationType.StartDevelopSuperelevation, -0.025)), (95.0, -0.00125, -0.015));
         }
 
         [Fact]
@@ -80,6 +119,35 @@ namespace Tests
             Assert.Equal(0, table.getWideningWidth());
             table.set(3.75, 300, 1);
             Assert.Equal(0, table.getWideningWidth());
+        }
+
+        [Fact]
+        public void WideningTableThatFailsToLoadIsReadAgainOnTheNextCall()
+        {
+            string file = Path.Combine(Path.GetDirectoryName(typeof(wideningTable).Assembly.Location), "WideningTable.xml");
+            File.Move(file, file + ".away");
+            try
+            {
+                Assert.False(new wideningTable().initTableFromXmlFile());
+                Assert.False(new wideningTable().initTableFromXmlFile());
+            }
+            finally
+            {
+                File.Move(file + ".away", file);
+            }
+            Assert.True(new wideningTable().initTableFromXmlFile());
+        }
+
+        [Fact]
+        public void OffsetTargetOnTheLeftIsFoundAsANegativeOffset()
+        {
+            var db = new Database();
+            HostApplicationServices.WorkingDatabase = db;
+            ObjectId alignmentId = db.Add(new Alignment(0, 1000, new double[0][]));
+            var target = new WidthOffsetTarget(-4);
+            double offset = 0, x = 0, y = 0;
+            Assert.True(Utility.CalcAlignmentOffsetToThisAlignment(alignmentId, 150, ref target, AlignmentSide.Left, ref offset, ref x, ref y));
+            Assert.Equal(-4, offset, 9);
         }
     }
 }

@@ -46,6 +46,27 @@ namespace Tests
         }
 
         [Fact]
+        public void UnpavedShoulderTopLayerBelowTheTopsoilOrThePavementEdges()
+        {
+            // The top layer bottom falls below the topsoil top, with no subbase extension point.
+            Assert.Empty(Draw("UnpavedShoulderCSY", "SubbaseExtension=0", "TopsoilDepth=0.5").Errors);
+            // A layer so thick that its bottom crosses no pavement edge: not drawn, with the reason.
+            var error = Assert.Single(Draw("UnpavedShoulderCSY", "ShoulderTopLayerDepth=0.3").Errors);
+            Assert.Equal(CorridorError.StrokeFailed, error.Error);
+        }
+
+        [Fact]
+        public void MedianDrainSideRunsHalfTheWidthDifferenceToPoint22()
+        {
+            CorridorState cs = Draw("MedianCSY", "DrainTopWidth=1");
+            var bottom = PointCoded(cs, "Drain_Bottom_Inside");
+            var top = PointCoded(cs, "Drain_Top_Inside");
+            var point22 = PointCoded(cs, "MP11");
+            Assert.Equal((top.Offset - bottom.Offset) / (top.Elevation - bottom.Elevation),
+                (point22.Offset - top.Offset) / (point22.Elevation - top.Elevation), 9);
+        }
+
+        [Fact]
         public void ResourceLoaderThrowsForANumberThatIsNotInTheTable()
         {
             var load = typeof(C3DCzechSubassembly.SubassemblyBase).Assembly.GetType("C3DCzechSubassembly.ResourceLoader")

@@ -258,9 +258,8 @@ namespace C3DCzechSubassembly
         {
             vMarkedPointName.Value = vMarkedPointName.Value.ToUpper();
 
-            // Lane slopes are negated here, and again at 566, before the superelevation lookup. If
-            // that lookup throws, the fallback at 580 keeps the user values without the sign
-            // change.
+            // Lane slopes are negated here, and again before the superelevation lookup. If that
+            // lookup throws, as in layout mode with no alignment, the fallback negates them too.
             dLaneSlopeLeft = vLaneSlopeLeft.Value * -1;
             dLaneSlopeRight = vLaneSlopeRight.Value * -1;
             dSubbaseSlopeLeft = vSubbaseSlopeLeft.Value;
@@ -609,6 +608,7 @@ namespace C3DCzechSubassembly
 
                 try
                 {
+                    oAlignment = (oCivil.Alignment)transMgr.GetObject(oAlignmentId, AcDb.OpenMode.ForRead, false);
                     SuperelevationHelper slopehelper = new SuperelevationHelper(oAlignment, oOrigin.Station);
 
                     slopehelper.InLane(oCivil.AlignmentSide.Left, ref dLaneSlopeLeft);
@@ -616,8 +616,8 @@ namespace C3DCzechSubassembly
                 }
                 catch (Exception)
                 {
-                    dLaneSlopeLeft = vLaneSlopeLeft.Value;
-                    dLaneSlopeRight = vLaneSlopeRight.Value;
+                    dLaneSlopeLeft = vLaneSlopeLeft.Value * -1;
+                    dLaneSlopeRight = vLaneSlopeRight.Value * -1;
                 }
 
                 // The edge slope is the lane angle rotated by the layer edge angle. Example: lane
@@ -680,10 +680,11 @@ namespace C3DCzechSubassembly
                 Point[21].Offset = Point[18].Offset + vDrainTopWidth;
                 Point[21].Elevation = Point[18].Elevation;
 
-                // This is horizontal change per unit of depth, used as run over rise in
-                // FindPoint22. Equal top and bottom widths give 0, which is replaced by 0.0001 so
-                // the division there stays finite and the side comes out almost vertical.
-                dDrainSideSlope = System.Math.Abs((vDrainTopWidth - vDrainBottomWidth) / (Point[18].Elevation - Point[19].Elevation));
+                // This is one side's horizontal change (half the width difference) per unit of
+                // depth, used as run over rise in FindPoint22. Equal top and bottom widths give 0,
+                // which is replaced by 0.0001 so the division there stays finite and the side comes
+                // out almost vertical.
+                dDrainSideSlope = System.Math.Abs((vDrainTopWidth - vDrainBottomWidth) / 2 / (Point[18].Elevation - Point[19].Elevation));
                 if (dDrainSideSlope == 0)
                 {
                     dDrainSideSlope = 0.0001;

@@ -32,8 +32,8 @@ namespace C3DCzechSubassembly
         {
             try //---don't let exceptions go through. dispose的异常会导致Civil 崩溃
             {
-                // Rebuilt on every call and keyed by station. Two kept stations at the same
-                // station make Add throw, and the catch below ends the call.
+                // Rebuilt on every call and keyed by station. Of two kept stations at the same
+                // station one is kept, an EndNormalCrownTangent before any other.
                 this.m_SEList = new SortedList<double, SuperelevationCriticalStation>();
 
                 SuperelevationCriticalStationCollection oCriticalStationColumn = oAlignment.SuperelevationCriticalStations;
@@ -47,7 +47,8 @@ namespace C3DCzechSubassembly
                         || criticalStation.StationType == SECriticalStationType.StartDevelopSuperelevation
                         )
                     {
-                        this.m_SEList.Add(criticalStation.Station, criticalStation);
+                        if (!this.m_SEList.ContainsKey(criticalStation.Station) || criticalStation.StationType == SECriticalStationType.EndNormalCrownTangent)
+                            this.m_SEList[criticalStation.Station] = criticalStation;
                     }
                 }
 
@@ -106,8 +107,8 @@ namespace C3DCzechSubassembly
                 if (dStation < dSEMasterStation)  //往后看
                 {
                     // Before the master station, the preceding critical station decides which case
-                    // applies.
-                    SuperelevationCriticalStation dSEPrev = this.m_SEList.Values[itemTargetIndex - 1];
+                    // applies; with none before it, the master itself stands in.
+                    SuperelevationCriticalStation dSEPrev = this.m_SEList.Values[Math.Max(itemTargetIndex - 1, 0)];
 
                     sHelper = new SuperelevationHelper(oAlignment, dSEPrev.Station);
                     double outLaneSlopePrev = 0.0;
@@ -158,8 +159,8 @@ namespace C3DCzechSubassembly
                 else    //往前看
                 {
                     // At or after the master station, the following critical station decides which
-                    // case applies.
-                    SuperelevationCriticalStation dSENext = this.m_SEList.Values[itemTargetIndex + 1];
+                    // case applies; with none after it, the master itself stands in.
+                    SuperelevationCriticalStation dSENext = this.m_SEList.Values[Math.Min(itemTargetIndex + 1, this.m_SEList.Count - 1)];
 
                     //---求innerLane 横坡
                     sHelper = new SuperelevationHelper(oAlignment, dSENext.Station);

@@ -493,7 +493,7 @@ namespace C3DCzechSubassembly
         }
 
         /// <summary>
-        /// Unlike CalcOffsetToThisAlignment, this returns false for a Left side even when the
+        /// The offset is negative on the Left side and positive on the Right; true when the
         /// distance was found.
         /// </summary>
         public static bool CalcAlignmentOffsetToThisAlignment(ObjectId thisAlignmentId, double stationOnThisAlignment, ref WidthOffsetTarget offsetTarget, AlignmentSide enumSide, ref double offsetToThisAlignment, ref double xOnTarget, ref double yOnTarget)
@@ -512,8 +512,8 @@ namespace C3DCzechSubassembly
                     {
                         offsetToThisAlignment = Math.Abs(offsetToThisAlignment);
                     }
-                    bRet = true;
                 }
+                bRet = true;
 
             }
             catch

@@ -73,9 +73,9 @@ namespace C3DCzechSubassembly
         }
 
         /// <summary>
-        /// Returns true without reading when the file is unchanged. Returns false when parsing
-        /// throws; the tables were already reset by then, so they keep whatever was added before
-        /// the failure.
+        /// Returns true without reading when the file is unchanged since it was last loaded.
+        /// Returns false when parsing throws; the tables were already reset by then, so they keep
+        /// whatever was added before the failure, and the next call reads the file again.
         /// </summary>
         public bool initTableFromXmlFile()
         {
@@ -141,6 +141,7 @@ namespace C3DCzechSubassembly
                 }
                 catch (Exception)
                 {
+                    ConfigFileLastWriteTimeUtc = default(DateTime);
                     return false;
                 }
 
