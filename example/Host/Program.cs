@@ -136,6 +136,8 @@ namespace Host
             Console.WriteLine("Output parameters:");
             foreach (var p in cs.ParamsDouble.Where(p => p.Access != ParamAccessType.Input))
                 Console.WriteLine(string.Format(Inv, "  {0} ({1}) = {2:0.0000}", p.Key, p.DisplayName, p.Value));
+            foreach (var p in cs.ParamsLong.Where(p => p.Access != ParamAccessType.Input))
+                Console.WriteLine(string.Format(Inv, "  {0} ({1}) = {2}", p.Key, p.DisplayName, p.Value));
             Console.WriteLine("Errors:");
             foreach (var e in cs.Errors)
                 Console.WriteLine("  " + e.Level + " " + e.Error + ": " + e.Message);
