@@ -103,17 +103,17 @@ namespace C3DCzechSubassembly
             ParamDouble dp;
             dp = paramDoubles.Add("Lane Slope", 0);
             dp.Access = ParamAccessType.Output;
-            dp.TypeInfo = (TypeInfoDouble)(TypeInfoDouble.TypeSlope);
+            dp.TypeInfo = TypeInfoDouble.TypeSlope;
             dp.DisplayName = "5024";
 
             dp = paramDoubles.Add("Inside Subbase Slope", 0);
             dp.Access = ParamAccessType.Output;
-            dp.TypeInfo = (TypeInfoDouble)(TypeInfoDouble.TypeSlope);
+            dp.TypeInfo = TypeInfoDouble.TypeSlope;
             dp.DisplayName = "5526";
 
             dp = paramDoubles.Add("Outside Subbase Slope", 0);
             dp.Access = ParamAccessType.Output;
-            dp.TypeInfo = (TypeInfoDouble)(TypeInfoDouble.TypeSlope);
+            dp.TypeInfo = TypeInfoDouble.TypeSlope;
             dp.DisplayName = "5527";
 
             p = paramDoubles.Add("Pave1 Depth", 0);
@@ -786,8 +786,8 @@ namespace C3DCzechSubassembly
                         ref WidthTarget, AlignmentSide.Both, ref dOffset, ref dGrade, ref dSuperOffset);
                     // The width target is used only when it lies outward from the origin on the
                     // placement side. Otherwise a warning is recorded and the input width is kept.
-                    if (((PlacementSide)vSide == PlacementSide.Right && dOffset <= oOrigin.Offset) ||
-                        ((PlacementSide)vSide == PlacementSide.Left && dOffset >= oOrigin.Offset)) 
+                    if ((vSide == PlacementSide.Right && dOffset <= oOrigin.Offset) ||
+                        (vSide == PlacementSide.Left && dOffset >= oOrigin.Offset)) 
                     {
                         RecordWarning(CannedCorridorError.BadOffsetTarget, "Width");
                     }
@@ -837,11 +837,11 @@ namespace C3DCzechSubassembly
                 {
                     double outEle = OutsideEleTarget.GetElevation(oAlignmentId, oOrigin.Station);
                     
-                    dLaneSlope = (outEle - oOrigin.Elevation) / ((double)vWidth + widening);
+                    dLaneSlope = (outEle - oOrigin.Elevation) / (vWidth + widening);
                 }
                 else // from superelevation
                 {
-                    AlignmentSide side = ((PlacementSide)vSide == PlacementSide.Left) ?
+                    AlignmentSide side = (vSide == PlacementSide.Left) ?
                         AlignmentSide.Left: AlignmentSide.Right;
                     // Superelevation may replace both the lane slope and the outside subbase slope
                     // for the placement side.
@@ -857,7 +857,7 @@ namespace C3DCzechSubassembly
 
             // Width of the subbase outside the subbase break point. With the defaults this is 7.75
             // - 0.25 - 0.25 = 7.25.
-            double SBWidth = (double)vWidth - (double)vInsideLaneGuidelineWidth - (double)vInsideLanePavedShoulderWidth;
+            double SBWidth = vWidth - vInsideLaneGuidelineWidth - vInsideLanePavedShoulderWidth;
 
             double subBaseDip = vSubbaseDepth;
             // When the lane is steeper than the subbase, the subbase is deepened so the layer
@@ -871,8 +871,8 @@ namespace C3DCzechSubassembly
             // plus shoulder width. With the defaults this is (0.06 + 0.025) * 0.5 = 0.0425, giving
             // a dip of 0.2925.
             subBaseDip += (-vSubbaseSlopefromSubbaseBreakPoint -
-                dLaneSlope) * ((double)vInsideLaneGuidelineWidth +
-                (double)vInsideLanePavedShoulderWidth); 
+                dLaneSlope) * (vInsideLaneGuidelineWidth +
+                vInsideLanePavedShoulderWidth); 
 
             // These are cumulative depths below the pavement top. Each layer's top is the previous
             // layer's bottom.
@@ -893,16 +893,16 @@ namespace C3DCzechSubassembly
             // Outer edge of the top surface. Its x is mirrored by iSign, and its y follows the
             // lane slope across width plus widening.
             Point SBPoint = ContextCorridorState.Points.Add(
-                iSign * ((double)vWidth + widening),
-                ((double)vWidth + widening) * dLaneSlope, CodesSpecific.Codes.ETW.Code);
+                iSign * (vWidth + widening),
+                (vWidth + widening) * dLaneSlope, CodesSpecific.Codes.ETW.Code);
             // Cubbase shape 
             Link L01 = ContextCorridorState.Links.Add(CPoint, SBPoint, new string[] { CodesSpecific.Codes.Top.Code, CodesSpecific.Codes.Pave.Code });
             
             // Pave2 Backslope points and shape and link
             Point P2CPoint = ContextCorridorState.Points.Add(0.0, -csPave1_depth, CodesSpecific.Codes.CrownPave2.Code);
             Point P2SBPoint = ContextCorridorState.Points.Add(
-                iSign * ((double)vWidth + widening),
-                -csPave1_depth + ((double)vWidth + widening) * dLaneSlope, CodesSpecific.Codes.ETWPave2.Code);
+                iSign * (vWidth + widening),
+                -csPave1_depth + (vWidth + widening) * dLaneSlope, CodesSpecific.Codes.ETWPave2.Code);
             Link PL2 = ContextCorridorState.Links.Add(P2CPoint, P2SBPoint, CodesSpecific.Codes.Pave2.Code);
             Link L2 = ContextCorridorState.Links.Add(CPoint, P2CPoint, "");
             Link L3 = ContextCorridorState.Links.Add(SBPoint, P2SBPoint, "");
@@ -914,8 +914,8 @@ namespace C3DCzechSubassembly
             // Pave3 Backslope points and shape and link
             Point P3CPoint = ContextCorridorState.Points.Add(0.0, -csPave2_depth, CodesSpecific.Codes.CrownPave3.Code);
             Point P3SBPoint = ContextCorridorState.Points.Add(
-                iSign * ((double)vWidth + widening),
-                -csPave2_depth + ((double)vWidth + widening) * dLaneSlope, CodesSpecific.Codes.ETWPave3.Code);
+                iSign * (vWidth + widening),
+                -csPave2_depth + (vWidth + widening) * dLaneSlope, CodesSpecific.Codes.ETWPave3.Code);
             Link PL3 = ContextCorridorState.Links.Add(P3CPoint, P3SBPoint, CodesSpecific.Codes.Pave3.Code);
             Link L4 = ContextCorridorState.Links.Add(P2CPoint, P3CPoint, "");
             Link L5 = ContextCorridorState.Links.Add(P2SBPoint, P3SBPoint, "");
@@ -924,8 +924,8 @@ namespace C3DCzechSubassembly
 
             // Pave4 Backslope points and shape and link
             Point P4CPoint = ContextCorridorState.Points.Add(0.0, -csPave3_depth, "Crown_Pave4");
-            Point P4SBPoint = ContextCorridorState.Points.Add(iSign * ((double)vWidth + widening),
-              -csPave3_depth + ((double)vWidth + widening) * dLaneSlope, "ETW_Pave4");
+            Point P4SBPoint = ContextCorridorState.Points.Add(iSign * (vWidth + widening),
+              -csPave3_depth + (vWidth + widening) * dLaneSlope, "ETW_Pave4");
             Link PL4 = ContextCorridorState.Links.Add(P4CPoint, P4SBPoint, "Pave4");
             Link L6 = ContextCorridorState.Links.Add(P3CPoint, P4CPoint, "");
             Link L7 = ContextCorridorState.Links.Add(P3SBPoint, P4SBPoint, "");
@@ -935,8 +935,8 @@ namespace C3DCzechSubassembly
             // Base Backslope points and shape and link
             Point BCPoint = ContextCorridorState.Points.Add(0.0, -csPave4_depth, CodesSpecific.Codes.CrownBase.Code);
             Point BSBPoint = ContextCorridorState.Points.Add(
-                iSign * ((double)vWidth + widening),
-                -csPave4_depth + ((double)vWidth + widening) * dLaneSlope, CodesSpecific.Codes.ETWBase.Code);
+                iSign * (vWidth + widening),
+                -csPave4_depth + (vWidth + widening) * dLaneSlope, CodesSpecific.Codes.ETWBase.Code);
             Link base2 = ContextCorridorState.Links.Add(BCPoint, BSBPoint, CodesSpecific.Codes.Base.Code);
             Link L8 = ContextCorridorState.Links.Add(P4CPoint, BCPoint, "");
             Link L9 = ContextCorridorState.Links.Add(P4SBPoint, BSBPoint, "");
@@ -945,8 +945,8 @@ namespace C3DCzechSubassembly
 
             // Subbase Backslope points and shape and link
             Point SBCPoint = ContextCorridorState.Points.Add(0.0, -csBase_depth, "Crown_SB");
-            Point SBSBPoint = ContextCorridorState.Points.Add(iSign * ((double)vWidth + widening),
-                -csBase_depth + ((double)vWidth + widening) * dLaneSlope, "ETW_SB");
+            Point SBSBPoint = ContextCorridorState.Points.Add(iSign * (vWidth + widening),
+                -csBase_depth + (vWidth + widening) * dLaneSlope, "ETW_SB");
             Link base3 = ContextCorridorState.Links.Add(SBCPoint, SBSBPoint, "SB");
             Link L10 = ContextCorridorState.Links.Add(BCPoint, SBCPoint, "");
             Link L11 = ContextCorridorState.Links.Add(BSBPoint, SBSBPoint, "");
@@ -964,7 +964,7 @@ namespace C3DCzechSubassembly
                 -csSB_depth - (vInsideLanePavedShoulderWidth + vInsideLaneGuidelineWidth)
                 * vSubbaseSlopefromSubbaseBreakPoint, "L01");
             Point TMPL3 = ContextCorridorState.Points.Add(
-                iSign * ((double)vWidth + widening), -csSB_depth - (vInsideLanePavedShoulderWidth +
+                iSign * (vWidth + widening), -csSB_depth - (vInsideLanePavedShoulderWidth +
                   vInsideLaneGuidelineWidth) * vSubbaseSlopefromSubbaseBreakPoint + (SBWidth + widening) * dSubbaseSlope,
                   CodesSpecific.Codes.ETWSub.Code);
             Link TML1 = ContextCorridorState.Links.Add(TMPL1, TMPL2, new string[] { CodesSpecific.Codes.Datum.Code, CodesSpecific.Codes.SubBase.Code });
@@ -984,38 +984,38 @@ namespace C3DCzechSubassembly
             ParamDoubleCollection paramDoubles = ContextCorridorState.ParamsDouble;
             ParamDouble dp = paramDoubles.Add("Lane Slope", dLaneSlope);
             dp.Access = ParamAccessType.Output;
-            dp.TypeInfo = (TypeInfoDouble)(TypeInfoDouble.TypeSlope);
+            dp.TypeInfo = TypeInfoDouble.TypeSlope;
             dp.DisplayName = "5024";
 
             // The inside subbase slope is reported as the input value. The outside subbase slope
             // may come from superelevation.
-            dp = paramDoubles.Add("Inside Subbase Slope", (double)vSubbaseSlopefromSubbaseBreakPoint);
+            dp = paramDoubles.Add("Inside Subbase Slope", vSubbaseSlopefromSubbaseBreakPoint);
             dp.Access = ParamAccessType.Output;
-            dp.TypeInfo = (TypeInfoDouble)(TypeInfoDouble.TypeSlope);
+            dp.TypeInfo = TypeInfoDouble.TypeSlope;
             dp.DisplayName = "5526";
 
             dp = paramDoubles.Add("Outside Subbase Slope", dSubbaseSlope);
             dp.Access = ParamAccessType.Output;
-            dp.TypeInfo = (TypeInfoDouble)(TypeInfoDouble.TypeSlope);
+            dp.TypeInfo = TypeInfoDouble.TypeSlope;
             dp.DisplayName = "5527";
 
-            IParam p = paramDoubles.Add("Pave1 Depth", (double)vPave1Depth);
+            IParam p = paramDoubles.Add("Pave1 Depth", vPave1Depth);
             p.Access = ParamAccessType.Output;
             p.DisplayName = "5503";
 
-            p = paramDoubles.Add("Pave2 Depth", (double)vPave2Depth);
+            p = paramDoubles.Add("Pave2 Depth", vPave2Depth);
             p.Access = ParamAccessType.Output;
             p.DisplayName = "5504";
 
-            p = paramDoubles.Add("Pave3 Depth", (double)vPave3Depth);
+            p = paramDoubles.Add("Pave3 Depth", vPave3Depth);
             p.Access = ParamAccessType.Output;
             p.DisplayName = "5505";
 
-            p = paramDoubles.Add("Pave4 Depth", (double)vPave4Depth);
+            p = paramDoubles.Add("Pave4 Depth", vPave4Depth);
             p.Access = ParamAccessType.Output;
             p.DisplayName = "5506";
 
-            p = paramDoubles.Add("Base Depth", (double)vBaseDepth);
+            p = paramDoubles.Add("Base Depth", vBaseDepth);
             p.Access = ParamAccessType.Output;
             p.DisplayName = "5507";
 

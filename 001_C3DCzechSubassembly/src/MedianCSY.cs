@@ -265,142 +265,142 @@ namespace C3DCzechSubassembly
             dSubbaseSlopeLeft = vSubbaseSlopeLeft.Value;
             dSubbaseSlopeRight = vSubbaseSlopeRight.Value;
 
-            if ((double)vMedianWidth <= 0.0)
+            if (vMedianWidth <= 0.0)
             {
                 RecordWarning(
                     (Runtime.CorridorError)(int.MinValue + 0x40013),
                     ResourceLoader.LoadString(3002));
                 vMedianWidth.Value = vMedianWidth.DefaultValue;
             }
-            if ((double)vPave1Depth < 0.0)
+            if (vPave1Depth < 0.0)
             {
                 RecordWarning(
-                    (Runtime.CorridorError)(unchecked(((int)int.MinValue) + 0x40014)),
+                    (Runtime.CorridorError)(int.MinValue + 0x40014),
                     ResourceLoader.LoadString(3008));
                 vPave1Depth.Value = vPave1Depth.DefaultValue;
             }
-            if ((double)vPave2Depth < 0.0)
+            if (vPave2Depth < 0.0)
             {
                 RecordWarning(
-                    (Runtime.CorridorError)(unchecked(((int)int.MinValue) + 0x40014)),
+                    (Runtime.CorridorError)(int.MinValue + 0x40014),
                     ResourceLoader.LoadString(3010));
                 vPave2Depth.Value = vPave2Depth.DefaultValue;
             }
             // A layer of zero depth also gets zero extension, so its edge points collapse onto the
             // layer above.
-            if ((double)vPave2Depth == 0.0)
+            if (vPave2Depth == 0.0)
             {
                 vPave2Extension.Value = 0.0;
             }
-            if ((double)vPave3Depth < 0.0)
+            if (vPave3Depth < 0.0)
             {
                 RecordWarning(
-                    (Runtime.CorridorError)(unchecked(((int)int.MinValue) + 0x40014)),
+                    (Runtime.CorridorError)(int.MinValue + 0x40014),
                     ResourceLoader.LoadString(3012));
                 vPave3Depth.Value = vPave3Depth.DefaultValue;
             }
-            if ((double)vPave3Depth == 0.0)
+            if (vPave3Depth == 0.0)
             {
                 vPave3Extension.Value = 0.0;
             }
-            if ((double)vPave4Depth < 0.0)
+            if (vPave4Depth < 0.0)
             {
                 RecordWarning(
-                    (Runtime.CorridorError)(unchecked(((int)int.MinValue) + 0x40014)),
+                    (Runtime.CorridorError)(int.MinValue + 0x40014),
                     ResourceLoader.LoadString(3014));
                 vPave4Depth.Value = vPave4Depth.DefaultValue;
             }
-            if ((double)vPave4Depth == 0.0)
+            if (vPave4Depth == 0.0)
             {
                 vPave4Extension.Value = 0.0;
             }
-            if ((double)vBaseDepth < 0.0)
+            if (vBaseDepth < 0.0)
             {
                 RecordWarning(
-                    (Runtime.CorridorError)(unchecked(((int)int.MinValue) + 0x40014)),
+                    (Runtime.CorridorError)(int.MinValue + 0x40014),
                     ResourceLoader.LoadString(3016));
                 vBaseDepth.Value = vBaseDepth.DefaultValue;
             }
-            if ((double)vBaseDepth == 0.0)
+            if (vBaseDepth == 0.0)
             {
                 vBaseExtension.Value = 0.0;
             }
-            if ((double)vSubbaseDepthLeft <= 0.0)
+            if (vSubbaseDepthLeft <= 0.0)
             {
                 RecordWarning(
-                    (Runtime.CorridorError)(unchecked(((int)int.MinValue) + 0x40013)),
+                    (Runtime.CorridorError)(int.MinValue + 0x40013),
                     ResourceLoader.LoadString(3061));
                 vSubbaseDepthLeft.Value = vSubbaseDepthLeft.DefaultValue;
             }
-            if ((double)vSubbaseDepthRight <= 0.0)
+            if (vSubbaseDepthRight <= 0.0)
             {
                 RecordWarning(
-                    (Runtime.CorridorError)(unchecked(((int)int.MinValue) + 0x40013)),
+                    (Runtime.CorridorError)(int.MinValue + 0x40013),
                     ResourceLoader.LoadString(3063));
                 vSubbaseDepthRight.Value = vSubbaseDepthRight.DefaultValue;
             }
-            if ((double)vMedianSubbaseDepth <= 0.0)
+            if (vMedianSubbaseDepth <= 0.0)
             {
                 RecordWarning(
-                    (Runtime.CorridorError)(unchecked(((int)int.MinValue) + 0x40013)),
+                    (Runtime.CorridorError)(int.MinValue + 0x40013),
                     ResourceLoader.LoadString(3020));
                 vMedianSubbaseDepth.Value = vMedianSubbaseDepth.DefaultValue;
             }
             // Limits the layer edge angle to 1-90 degrees. It is added to the lane angle to give
             // the edge slope, and tan would blow up near 90 degrees in total.
-            if ((double)vLayerEdgeAngle < 1.0 || (double)vLayerEdgeAngle > 90.0)
+            if (vLayerEdgeAngle < 1.0 || vLayerEdgeAngle > 90.0)
             {
                 RecordWarning(
-                    (Runtime.CorridorError)(unchecked(((int)int.MinValue) + 0x40016)),
+                    (Runtime.CorridorError)(int.MinValue + 0x40016),
                     ResourceLoader.LoadString(3026));
                 vLayerEdgeAngle.Value = vLayerEdgeAngle.DefaultValue;
             }
-            if ((double)vPave2Extension < 0.0)
+            if (vPave2Extension < 0.0)
             {
                 RecordWarning(
-                    (Runtime.CorridorError)(unchecked(((int)int.MinValue) + 0x40014)),
+                    (Runtime.CorridorError)(int.MinValue + 0x40014),
                     ResourceLoader.LoadString(3028));
                 vPave2Extension.Value = vPave2Extension.DefaultValue;
             }
-            if ((double)vPave3Extension < 0.0)
+            if (vPave3Extension < 0.0)
             {
                 RecordWarning(
-                    (Runtime.CorridorError)(unchecked(((int)int.MinValue) + 0x40014)),
+                    (Runtime.CorridorError)(int.MinValue + 0x40014),
                     ResourceLoader.LoadString(3030));
                 vPave3Extension.Value = vPave3Extension.DefaultValue;
             }
-            if ((double)vPave4Extension < 0.0)
+            if (vPave4Extension < 0.0)
             {
                 RecordWarning(
-                    (Runtime.CorridorError)(unchecked(((int)int.MinValue) + 0x40014)),
+                    (Runtime.CorridorError)(int.MinValue + 0x40014),
                     ResourceLoader.LoadString(3032));
                 vPave4Extension.Value = vPave4Extension.DefaultValue;
             }
-            if ((double)vBaseExtension < 0.0)
+            if (vBaseExtension < 0.0)
             {
                 RecordWarning(
-                    (Runtime.CorridorError)(unchecked(((int)int.MinValue) + 0x40014)),
+                    (Runtime.CorridorError)(int.MinValue + 0x40014),
                     ResourceLoader.LoadString(3034));
                 vBaseExtension.Value = vBaseExtension.DefaultValue;
             }
-            if ((double)vSubbaseExtension < 0.0)
+            if (vSubbaseExtension < 0.0)
             {
                 RecordWarning(
-                    (Runtime.CorridorError)(unchecked(((int)int.MinValue) + 0x40014)),
+                    (Runtime.CorridorError)(int.MinValue + 0x40014),
                     ResourceLoader.LoadString(3036));
                 vSubbaseExtension.Value = vSubbaseExtension.DefaultValue;
             }
-            if ((double)vDrainBottomWidth <= 0.0)
+            if (vDrainBottomWidth <= 0.0)
             {
                 RecordWarning(
-                    (Runtime.CorridorError)(unchecked(((int)int.MinValue) + 0x40013)),
+                    (Runtime.CorridorError)(int.MinValue + 0x40013),
                     ResourceLoader.LoadString(3040));
                 vDrainBottomWidth.Value = vDrainBottomWidth.DefaultValue;
             }
-            if ((double)vTopsoildepth <= 0.0)
+            if (vTopsoildepth <= 0.0)
             {
                 RecordWarning(
-                    (Runtime.CorridorError)(unchecked(((int)int.MinValue) + 0x40013)),
+                    (Runtime.CorridorError)(int.MinValue + 0x40013),
                     ResourceLoader.LoadString(3044));
                 vTopsoildepth.Value = vTopsoildepth.DefaultValue;
             }
@@ -439,7 +439,7 @@ namespace C3DCzechSubassembly
             // 4.0.
             if (ContextCorridorState.Mode == Autodesk.Civil.Runtime.CorridorMode.Layout)
             {
-                vOffsetPoint1ToDitchAxis = vMedianWidth / 2.0 + (double)vDitchAxisPosition;
+                vOffsetPoint1ToDitchAxis = vMedianWidth / 2.0 + vDitchAxisPosition;
                 vOffsetPoint1ToMarkedPoint = vMedianWidth;
             }
             else
@@ -473,7 +473,7 @@ namespace C3DCzechSubassembly
                     catch (System.Exception)
                     {
                         RecordWarning(
-                            (Runtime.CorridorError)(unchecked(((int)int.MinValue) + 0x4001A)),
+                            (Runtime.CorridorError)(int.MinValue + 0x4001A),
                             "");
                         vOffsetPoint1ToMarkedPoint = vMedianWidth;
 
@@ -486,7 +486,7 @@ namespace C3DCzechSubassembly
                 // Setup the median ditch axis
                 try
                 {
-                    DitchAxisPosition = (oCivil.WidthOffsetTarget)offsetTargets.Value("Ditch Axis Position");
+                    DitchAxisPosition = offsetTargets.Value("Ditch Axis Position");
                     double baselineStation = 0.0;
                     double actualOffset = 0.0;
 
@@ -508,7 +508,7 @@ namespace C3DCzechSubassembly
                     // The target is checked once here. If it is missing, or GetElevation throws,
                     // it is set to null, so the later call at 538 only runs once a read has
                     // succeeded.
-                    MedianDitchDepth = (oCivil.SlopeElevationTarget)
+                    MedianDitchDepth =
                         elevTargets.Value("Median Ditch Depth");
                     try
                     {
@@ -529,7 +529,7 @@ namespace C3DCzechSubassembly
                 // acquiring the drain depth from the elevation target
                 try
                 {
-                    MedianDrainDepth = (oCivil.SlopeElevationTarget)
+                    MedianDrainDepth =
                         elevTargets.Value("Median Drain Depth");
                     try
                     {
@@ -558,7 +558,7 @@ namespace C3DCzechSubassembly
                 || vOffsetPoint1ToDitchAxis >= vOffsetPoint1ToMarkedPoint)
             {
                 RecordError(
-                    (Runtime.CorridorError)(unchecked(((int)int.MinValue) + 0x40001)),
+                    (Runtime.CorridorError)(int.MinValue + 0x40001),
                     ResourceLoader.LoadString(3502));
             }
             else
@@ -623,10 +623,10 @@ namespace C3DCzechSubassembly
                 // The edge slope is the lane angle rotated by the layer edge angle. Example: lane
                 // 0.025 and 45 degrees give atan(0.025) + 0.785 ≈ 0.810 rad, so the slope is about
                 // 1.05.
-                vAngleWithHorizontalLeft = System.Math.Atan(dLaneSlopeLeft) + (double)vLayerEdgeAngle * System.Math.PI / 180.0;
+                vAngleWithHorizontalLeft = System.Math.Atan(dLaneSlopeLeft) + vLayerEdgeAngle * System.Math.PI / 180.0;
                 vLayerEdgeSlopeLeft = System.Math.Tan(vAngleWithHorizontalLeft);
 
-                vAngleWithHorizontalRight = System.Math.Atan(dLaneSlopeRight) + (double)vLayerEdgeAngle * System.Math.PI / 180.0;
+                vAngleWithHorizontalRight = System.Math.Atan(dLaneSlopeRight) + vLayerEdgeAngle * System.Math.PI / 180.0;
                 vLayerEdgeSlopeRight = System.Math.Tan(vAngleWithHorizontalRight);
 
                 // Each layer's EPS point becomes the start for the next layer, so these calls must
@@ -1002,7 +1002,7 @@ namespace C3DCzechSubassembly
                                     // as they were, and the caller still builds links and shapes
                                     // from them.
                                     RecordError(
-                                            (Autodesk.Civil.Runtime.CorridorError)(unchecked(((int)int.MinValue) + 0x40001)),
+                                            (Autodesk.Civil.Runtime.CorridorError)(int.MinValue + 0x40001),
                                             ResourceLoader.LoadString(3503));
                                     return;
                                 }
@@ -1236,7 +1236,7 @@ namespace C3DCzechSubassembly
             else
             {
                 RecordWarning(
-                    (Runtime.CorridorError)(unchecked(((int)int.MinValue) + 0x40019)),
+                    (Runtime.CorridorError)(int.MinValue + 0x40019),
                     ResourceLoader.LoadString(3500));
             }
         }
@@ -1284,7 +1284,7 @@ namespace C3DCzechSubassembly
                     else
                     {
                         RecordWarning(
-                            (Runtime.CorridorError)(unchecked(((int)int.MinValue) + 0x40019)),
+                            (Runtime.CorridorError)(int.MinValue + 0x40019),
                             ResourceLoader.LoadString(3501));
                     }
                 }
@@ -1297,7 +1297,7 @@ namespace C3DCzechSubassembly
             else
             {
                 RecordWarning(
-                    (Runtime.CorridorError)(unchecked(((int)int.MinValue) + 0x40019)),
+                    (Runtime.CorridorError)(int.MinValue + 0x40019),
                     ResourceLoader.LoadString(3501));
             }
 

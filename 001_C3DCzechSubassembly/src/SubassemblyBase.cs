@@ -282,7 +282,7 @@ namespace C3DCzechSubassembly
         public SubassemblyException(string msg)
             :base("Subassembly error:" + msg)
         {
-            ErrorType =(CorridorError)CorridorError.ApplicationError;
+            ErrorType = CorridorError.ApplicationError;
         }
 
         public SubassemblyException(CorridorError error,string msg)

@@ -201,28 +201,28 @@ namespace C3DCzechSubassembly
         /// </summary>
         private void ValidateInputParameters()
         {
-            if ((double)vLeftWidth <= 0.0)
+            if (vLeftWidth <= 0.0)
             {
                 RecordWarning(CorridorError.ValueShouldNotBeLessThanOrEqualToZero, ResourceLoader.LoadString(5084));
                 vLeftWidth.Value = vLeftWidth.DefaultValue;
             }
-            if ((double)vLeftOutsideTravelLaneWidth <= 0.0)
+            if (vLeftOutsideTravelLaneWidth <= 0.0)
             {
                 RecordWarning(CorridorError.ValueShouldNotBeLessThanOrEqualToZero, ResourceLoader.LoadString(5086));
                 vLeftOutsideTravelLaneWidth.Value = vLeftOutsideTravelLaneWidth.DefaultValue;
             }
 
-            if ((double)vRightWidth <= 0.0)
+            if (vRightWidth <= 0.0)
             {
                 RecordWarning(CorridorError.ValueShouldNotBeLessThanOrEqualToZero, ResourceLoader.LoadString(5088));
                 vRightWidth.Value = vRightWidth.DefaultValue;
             }
-            if ((double)vRightOutsideTravelLaneWidth <= 0.0)
+            if (vRightOutsideTravelLaneWidth <= 0.0)
             {
                 RecordWarning(CorridorError.ValueShouldNotBeLessThanOrEqualToZero, ResourceLoader.LoadString(5090));
                 vRightOutsideTravelLaneWidth.Value = vRightOutsideTravelLaneWidth.DefaultValue;
             }
-            if ((double)vSubbaseDepth <= 0.0)
+            if (vSubbaseDepth <= 0.0)
             {
                 RecordWarning(CorridorError.ValueShouldNotBeLessThanOrEqualToZero, ResourceLoader.LoadString(5038));
                 vSubbaseDepth.Value = vSubbaseDepth.DefaultValue;
@@ -860,7 +860,7 @@ namespace C3DCzechSubassembly
             // factor of exactly 0, at the far end of a ramp, adds nothing.
             if (dRadius > 0 && dWideningAdjust > 0)
             {
-                m_wideningTable.set((double)vLeftOutsideTravelLaneWidth, dRadius, dWideningAdjust);
+                m_wideningTable.set(vLeftOutsideTravelLaneWidth, dRadius, dWideningAdjust);
                 double wideningWidth = m_wideningTable.getWideningWidth();
                 dLeftWideningWidth = wideningWidth;
             }
@@ -868,7 +868,7 @@ namespace C3DCzechSubassembly
             // get adjusted widening width if any
             if (dNextRadiusAdjust > 0 && dPrevRadiusAdjust > 0)
             {
-                m_wideningTable.set((double)vLeftOutsideTravelLaneWidth, dNextRadiusAdjust, dPrevRadiusAdjust);
+                m_wideningTable.set(vLeftOutsideTravelLaneWidth, dNextRadiusAdjust, dPrevRadiusAdjust);
                 double dWideningWidth2 = m_wideningTable.getWideningWidth();
                 if (dLeftWideningWidth == 0 || dWideningWidth2 > dLeftWideningWidth)
                     dLeftWideningWidth = dWideningWidth2;
@@ -878,7 +878,7 @@ namespace C3DCzechSubassembly
             // sides can widen differently when their lane widths differ.
             if (dRadius > 0 && dWideningAdjust > 0)
             {
-                m_wideningTable.set((double)vRightOutsideTravelLaneWidth, dRadius, dWideningAdjust);
+                m_wideningTable.set(vRightOutsideTravelLaneWidth, dRadius, dWideningAdjust);
                 double wideningWidth = m_wideningTable.getWideningWidth();
                 dRightWideningWidth = wideningWidth;
             }
@@ -886,7 +886,7 @@ namespace C3DCzechSubassembly
             // get adjusted widening width if any
             if (dNextRadiusAdjust > 0 && dPrevRadiusAdjust > 0)
             {
-                m_wideningTable.set((double)vRightOutsideTravelLaneWidth, dNextRadiusAdjust, dPrevRadiusAdjust);
+                m_wideningTable.set(vRightOutsideTravelLaneWidth, dNextRadiusAdjust, dPrevRadiusAdjust);
                 double dWideningWidth3 = m_wideningTable.getWideningWidth();
                 if (dRightWideningWidth == 0 || dWideningWidth3 > dRightWideningWidth)
                     dRightWideningWidth = dWideningWidth3;
@@ -1006,7 +1006,7 @@ namespace C3DCzechSubassembly
                 // The alignment is opened only in DesignCheck mode. Outside that mode, widening
                 // stays 0 and superelevation is not queried.
                 oAlignment = tm.GetObject(oAlignmentId, OpenMode.ForRead, false, false) as Alignment;
-                if ((Widening)vWidening == Widening.Yes) getWideningWidth(ref dLeftWideningWidth, ref dRightWideningWidth);
+                if (vWidening == Widening.Yes) getWideningWidth(ref dLeftWideningWidth, ref dRightWideningWidth);
             }
             // we need to determine what the slopes should be
             double dLeftLaneSlope = vLaneSlope.Value;        // from inputs
@@ -1023,7 +1023,7 @@ namespace C3DCzechSubassembly
                     // outer edge. A target 0.10 below the origin over 4.25 plus 0.25 of widening
                     // gives -0.10 / 4.5, about -0.022. The subbase slope is kept at its input
                     // value in this case.
-                    dLeftLaneSlope = (LeftOutsideEleTarget.GetElevation(oAlignmentId, oOrigin.Station) - oOrigin.Elevation) / ((double)vLeftWidth + dLeftWideningWidth);
+                    dLeftLaneSlope = (LeftOutsideEleTarget.GetElevation(oAlignmentId, oOrigin.Station) - oOrigin.Elevation) / (vLeftWidth + dLeftWideningWidth);
                 }
                 else  //If elevation is not used
                 {
@@ -1035,7 +1035,7 @@ namespace C3DCzechSubassembly
                 }
                 if (RightOutsideEleTarget != null)
                 {
-                    dRightLaneSlope = (RightOutsideEleTarget.GetElevation(oAlignmentId, oOrigin.Station) - oOrigin.Elevation) / ((double)vRightWidth  + dRightWideningWidth);
+                    dRightLaneSlope = (RightOutsideEleTarget.GetElevation(oAlignmentId, oOrigin.Station) - oOrigin.Elevation) / (vRightWidth  + dRightWideningWidth);
                 }
                 else   //If elevation is not used
                 {
@@ -1048,16 +1048,16 @@ namespace C3DCzechSubassembly
             double dSign = -1.0;
 
             // calculate subbase elevation difference
-            double dSubbaseLeftWidth = (double)vSubbaseDepth;
+            double dSubbaseLeftWidth = vSubbaseDepth;
             // When the lane falls more steeply than the subbase bottom, the subbase is thickened
             // at the crown so that it keeps at least its set depth at the outer edge. With a lane
             // slope of -0.06, a subbase slope of -0.03, and a width of 4.25, the thickening is
             // 0.25 + 0.03 × 4.25 = 0.3775.
-            if (dLeftLaneSlope < dLeftSubbaseSlope) dSubbaseLeftWidth = (double)vSubbaseDepth + 
-                    (dLeftSubbaseSlope - dLeftLaneSlope) * ((double)vLeftWidth + dLeftWideningWidth);
-            double dSubbaseRightWidth = (double)vSubbaseDepth;
-            if (dRightLaneSlope < dRightSubbaseSlope) dSubbaseRightWidth = (double)vSubbaseDepth + 
-                    (dRightSubbaseSlope - dRightLaneSlope) * ((double)vRightWidth + dRightWideningWidth);
+            if (dLeftLaneSlope < dLeftSubbaseSlope) dSubbaseLeftWidth = vSubbaseDepth + 
+                    (dLeftSubbaseSlope - dLeftLaneSlope) * (vLeftWidth + dLeftWideningWidth);
+            double dSubbaseRightWidth = vSubbaseDepth;
+            if (dRightLaneSlope < dRightSubbaseSlope) dSubbaseRightWidth = vSubbaseDepth + 
+                    (dRightSubbaseSlope - dRightLaneSlope) * (vRightWidth + dRightWideningWidth);
             // Both sides share the crown subbase point, so the thicker side sets the depth there.
             double dSubbaseWidth = dSubbaseLeftWidth; // default it to left width, and if Right width is thicker then set to right width
             if (dSubbaseLeftWidth < dSubbaseRightWidth) dSubbaseWidth = dSubbaseRightWidth;
@@ -1066,12 +1066,12 @@ namespace C3DCzechSubassembly
             // Cumulative depths below the crown. With the defaults they are 0.05, 0.10, 0.10,
             // 0.10, 0.25 and then 0.25 plus the subbase depth, which gives 0.50 when no thickening
             // is needed.
-            double dPave1Depth = (double)vPave1Depth;
-            double dPave2Depth = (double)vPave1Depth + (double)vPave2Depth;
-            double dPave3Depth = (double)vPave1Depth + (double)vPave2Depth + (double)vPave3Depth;
-            double dPave4Depth = (double)vPave1Depth + (double)vPave2Depth + (double)vPave3Depth + (double)vPave4Depth;
-            double dBaseDepth = (double)vPave1Depth + (double)vPave2Depth + (double)vPave3Depth + (double)vPave4Depth + (double)vBaseDepth;
-            double dSubbaseDepth = (double)vPave1Depth + (double)vPave2Depth + (double)vPave3Depth + (double)vPave4Depth + (double)vBaseDepth + dSubbaseWidth;
+            double dPave1Depth = vPave1Depth;
+            double dPave2Depth = vPave1Depth + vPave2Depth;
+            double dPave3Depth = vPave1Depth + vPave2Depth + vPave3Depth;
+            double dPave4Depth = vPave1Depth + vPave2Depth + vPave3Depth + vPave4Depth;
+            double dBaseDepth = vPave1Depth + vPave2Depth + vPave3Depth + vPave4Depth + vBaseDepth;
+            double dSubbaseDepth = vPave1Depth + vPave2Depth + vPave3Depth + vPave4Depth + vBaseDepth + dSubbaseWidth;
 
             dSign = -1.0;
             // left width and added widening width
@@ -1080,10 +1080,10 @@ namespace C3DCzechSubassembly
             // and base layers keep the lane slope. Only the subbase bottom uses the subbase slope.
             Point point1 = ContextCorridorState.Points.Add(0.0, 0.0, CodesSpecific.Codes.Crown.Code);
             Point point2 = ContextCorridorState.Points.Add(0, 0, "");
-            Point point3 = ContextCorridorState.Points.Add(dSign * ((double)vLeftWidth + dLeftWideningWidth2), ((double)vLeftWidth + dLeftWideningWidth2) * dLeftLaneSlope, CodesSpecific.Codes.ETW.Code);
+            Point point3 = ContextCorridorState.Points.Add(dSign * (vLeftWidth + dLeftWideningWidth2), (vLeftWidth + dLeftWideningWidth2) * dLeftLaneSlope, CodesSpecific.Codes.ETW.Code);
             Link link1 = ContextCorridorState.Links.Add(point1, point3, new[] { CodesSpecific.Codes.Top.Code, CodesSpecific.Codes.Pave.Code });
             Point point4 = ContextCorridorState.Points.Add(0.0, -dPave1Depth, CodesSpecific.Codes.CrownPave2.Code);
-            Point point5 = ContextCorridorState.Points.Add(dSign * ((double)vLeftWidth  + dLeftWideningWidth2) , -dPave1Depth + ((double)vLeftWidth + dLeftWideningWidth2) * dLeftLaneSlope, CodesSpecific.Codes.ETWPave2.Code);
+            Point point5 = ContextCorridorState.Points.Add(dSign * (vLeftWidth  + dLeftWideningWidth2) , -dPave1Depth + (vLeftWidth + dLeftWideningWidth2) * dLeftLaneSlope, CodesSpecific.Codes.ETWPave2.Code);
             Link link9 = ContextCorridorState.Links.Add(point4, point5, CodesSpecific.Codes.Pave2.Code);
             Link link3 = ContextCorridorState.Links.Add(point1, point4, "");
             Link link4 = ContextCorridorState.Links.Add(point3, point5, "");
@@ -1092,7 +1092,7 @@ namespace C3DCzechSubassembly
             // edge back at the crown.
             Shape newShapePave1 = ContextCorridorState.Shapes.Add(linkCodes1, CodesSpecific.Codes.Pave1.Code);
             Point point10 = ContextCorridorState.Points.Add(0.0, -dPave2Depth, CodesSpecific.Codes.CrownPave3.Code);
-            Point point11 = ContextCorridorState.Points.Add(dSign * ((double)vLeftWidth + dLeftWideningWidth2), -dPave2Depth + ((double)vLeftWidth + dLeftWideningWidth2) * dLeftLaneSlope, CodesSpecific.Codes.ETWPave3.Code);
+            Point point11 = ContextCorridorState.Points.Add(dSign * (vLeftWidth + dLeftWideningWidth2), -dPave2Depth + (vLeftWidth + dLeftWideningWidth2) * dLeftLaneSlope, CodesSpecific.Codes.ETWPave3.Code);
             Link link2 = ContextCorridorState.Links.Add(point10, point11, CodesSpecific.Codes.Pave3.Code);
             Link link5 = ContextCorridorState.Links.Add(point4, point10, "");
             Link link6 = ContextCorridorState.Links.Add(point5, point11, "");
@@ -1101,14 +1101,14 @@ namespace C3DCzechSubassembly
             // Some point, link and shape codes here are literal strings instead of CodesSpecific
             // values. Renaming them changes what code sets and labels match.
             Point point7 = ContextCorridorState.Points.Add(0.0, -dPave3Depth, "Crown_Pave4");
-            Point point8 = ContextCorridorState.Points.Add(dSign * ((double)vLeftWidth + dLeftWideningWidth2), -dPave3Depth + ((double)vLeftWidth + dLeftWideningWidth2) * dLeftLaneSlope, "ETW_Pave4");
+            Point point8 = ContextCorridorState.Points.Add(dSign * (vLeftWidth + dLeftWideningWidth2), -dPave3Depth + (vLeftWidth + dLeftWideningWidth2) * dLeftLaneSlope, "ETW_Pave4");
             Link link11 = ContextCorridorState.Links.Add(point7, point8, "Pave4");
             Link link7 = ContextCorridorState.Links.Add(point10, point7, "");
             Link link8 = ContextCorridorState.Links.Add(point11, point8, "");
             Link[] linkCodes3 = { link2, link8, link11, link7 };
             Shape newShapePave3 = ContextCorridorState.Shapes.Add(linkCodes3, CodesSpecific.Codes.Pave3.Code);
             Point point13 = ContextCorridorState.Points.Add(0.0, -dPave4Depth, CodesSpecific.Codes.CrownBase.Code);
-            Point point15 = ContextCorridorState.Points.Add(dSign * ((double)vLeftWidth + dLeftWideningWidth2), -dPave4Depth + ((double)vLeftWidth + dLeftWideningWidth2) * dLeftLaneSlope, CodesSpecific.Codes.ETWBase.Code);
+            Point point15 = ContextCorridorState.Points.Add(dSign * (vLeftWidth + dLeftWideningWidth2), -dPave4Depth + (vLeftWidth + dLeftWideningWidth2) * dLeftLaneSlope, CodesSpecific.Codes.ETWBase.Code);
             Link link50 = ContextCorridorState.Links.Add(point13, point15, CodesSpecific.Codes.Base.Code);
             Link link60 = ContextCorridorState.Links.Add(point7, point13, "");
             Link link7_point15 = ContextCorridorState.Links.Add(point8, point15, "");
@@ -1117,14 +1117,14 @@ namespace C3DCzechSubassembly
             // follows it is coded as Base.
             Shape newShapeBase1 = ContextCorridorState.Shapes.Add(linkCodes4, "Pave4");
             Point pointSB1 = ContextCorridorState.Points.Add(0.0, -dBaseDepth, "Crown_SB");
-            Point pointSB2 = ContextCorridorState.Points.Add(dSign * ((double)vLeftWidth + dLeftWideningWidth2), -dBaseDepth + ((double)vLeftWidth + dLeftWideningWidth2) * dLeftLaneSlope, "ETW_SB");
+            Point pointSB2 = ContextCorridorState.Points.Add(dSign * (vLeftWidth + dLeftWideningWidth2), -dBaseDepth + (vLeftWidth + dLeftWideningWidth2) * dLeftLaneSlope, "ETW_SB");
             Link linkSB = ContextCorridorState.Links.Add(pointSB1, pointSB2, "SB");
             Link linkSB1 = ContextCorridorState.Links.Add(point13, pointSB1, "");
             Link linkSB2 = ContextCorridorState.Links.Add(point15, pointSB2, "");
             Link[] linkCodesSB = { link50, linkSB2, linkSB, linkSB1 };
             Shape newShapeBase2 = ContextCorridorState.Shapes.Add(linkCodesSB, CodesSpecific.Codes.Base.Code);
             Point point16 = ContextCorridorState.Points.Add(0.0, -dSubbaseDepth, CodesSpecific.Codes.CrownSub.Code);
-            Point point17 = ContextCorridorState.Points.Add(dSign * ((double)vLeftWidth + dLeftWideningWidth2), -dSubbaseDepth + ((double)vLeftWidth + dLeftWideningWidth2) * dLeftSubbaseSlope, CodesSpecific.Codes.ETWSub.Code);
+            Point point17 = ContextCorridorState.Points.Add(dSign * (vLeftWidth + dLeftWideningWidth2), -dSubbaseDepth + (vLeftWidth + dLeftWideningWidth2) * dLeftSubbaseSlope, CodesSpecific.Codes.ETWSub.Code);
             Link link10 = ContextCorridorState.Links.Add(point16, point17, new[] { CodesSpecific.Codes.Datum.Code, CodesSpecific.Codes.SubBase.Code, CodesSpecific.Codes.Subbase1.Code });
             Link link70 = ContextCorridorState.Links.Add(pointSB1, point16, "");
             Link link90 = ContextCorridorState.Links.Add(pointSB2, point17, "");
@@ -1143,45 +1143,45 @@ namespace C3DCzechSubassembly
             // meet in single points and the shapes close against each other without gaps.
             Point t_point1 = point1; //Point1 will be reused
             Point t_point2 = ContextCorridorState.Points.Add(0.0, 0.0, "");
-            Point t_point3 = ContextCorridorState.Points.Add(dSign * ((double)vRightWidth + dLeftWideningWidth2), ((double)vRightWidth + dLeftWideningWidth2) * dRightLaneSlope, CodesSpecific.Codes.ETW.Code);
+            Point t_point3 = ContextCorridorState.Points.Add(dSign * (vRightWidth + dLeftWideningWidth2), (vRightWidth + dLeftWideningWidth2) * dRightLaneSlope, CodesSpecific.Codes.ETW.Code);
             Link t_link1 = ContextCorridorState.Links.Add(t_point1, t_point3, new[] { CodesSpecific.Codes.Top.Code, CodesSpecific.Codes.Pave.Code });
             Point t_point4 = point4; //Point4 will be reused
-            Point t_point5 = ContextCorridorState.Points.Add(dSign * ((double)vRightWidth + dLeftWideningWidth2), -dPave1Depth + ((double)vRightWidth + dLeftWideningWidth2) * dRightLaneSlope, CodesSpecific.Codes.ETWPave2.Code);
+            Point t_point5 = ContextCorridorState.Points.Add(dSign * (vRightWidth + dLeftWideningWidth2), -dPave1Depth + (vRightWidth + dLeftWideningWidth2) * dRightLaneSlope, CodesSpecific.Codes.ETWPave2.Code);
             Link t_link9 = ContextCorridorState.Links.Add(t_point4, t_point5, CodesSpecific.Codes.Pave2.Code);
             Link t_link3 = ContextCorridorState.Links.Add(t_point1, t_point4, "");
             Link t_link4 = ContextCorridorState.Links.Add(t_point3, t_point5, "");
             Link[] t_linkCodes1 = { t_link1, t_link4, t_link9, t_link3 };
             Shape t_newShapePave1 = ContextCorridorState.Shapes.Add(t_linkCodes1, CodesSpecific.Codes.Pave1.Code);
             Point t_point10 = point10; //point 10 will be reued
-            Point t_point11 = ContextCorridorState.Points.Add(dSign * ((double)vRightWidth + dLeftWideningWidth2), -dPave2Depth + ((double)vRightWidth + dLeftWideningWidth2) * dRightLaneSlope, CodesSpecific.Codes.ETWPave3.Code);
+            Point t_point11 = ContextCorridorState.Points.Add(dSign * (vRightWidth + dLeftWideningWidth2), -dPave2Depth + (vRightWidth + dLeftWideningWidth2) * dRightLaneSlope, CodesSpecific.Codes.ETWPave3.Code);
             Link t_link2 = ContextCorridorState.Links.Add(t_point10, t_point11, CodesSpecific.Codes.Pave3.Code);
             Link t_link5 = ContextCorridorState.Links.Add(t_point4, t_point10, "");
             Link t_link6 = ContextCorridorState.Links.Add(t_point5, t_point11, "");
             Link[] t_linkCodes2 = { t_link9, t_link6, t_link2, t_link5 };
             Shape t_newShapePave2 = ContextCorridorState.Shapes.Add(t_linkCodes2, CodesSpecific.Codes.Pave2.Code);
             Point t_point7 = point7; //Point-7 will be reused
-            Point t_point8 = ContextCorridorState.Points.Add(dSign * ((double)vRightWidth + dLeftWideningWidth2), -dPave3Depth + ((double)vRightWidth + dLeftWideningWidth2) * dRightLaneSlope, "ETW_Pave4");
+            Point t_point8 = ContextCorridorState.Points.Add(dSign * (vRightWidth + dLeftWideningWidth2), -dPave3Depth + (vRightWidth + dLeftWideningWidth2) * dRightLaneSlope, "ETW_Pave4");
             Link t_link11 = ContextCorridorState.Links.Add(t_point7, t_point8, "Pave4");
             Link t_link7 = ContextCorridorState.Links.Add(t_point10, t_point7, "");
             Link t_link8 = ContextCorridorState.Links.Add(t_point11, t_point8, "");
             Link[] t_linkCodes3 = { t_link2, t_link8, t_link11, t_link7 };
             Shape t_newShapePave3 = ContextCorridorState.Shapes.Add(t_linkCodes3, CodesSpecific.Codes.Pave3.Code);
             Point t_point13 = point13; //Point 13 will be reused
-            Point t_point15 = ContextCorridorState.Points.Add(dSign * ((double)vRightWidth + dLeftWideningWidth2), -dPave4Depth + ((double)vRightWidth + dLeftWideningWidth2) * dRightLaneSlope, CodesSpecific.Codes.ETWBase.Code);
+            Point t_point15 = ContextCorridorState.Points.Add(dSign * (vRightWidth + dLeftWideningWidth2), -dPave4Depth + (vRightWidth + dLeftWideningWidth2) * dRightLaneSlope, CodesSpecific.Codes.ETWBase.Code);
             Link t_link50 = ContextCorridorState.Links.Add(t_point13, t_point15, CodesSpecific.Codes.Base.Code);
             Link t_link60 = ContextCorridorState.Links.Add(t_point7, t_point13, "");
             Link t_link7_point15 = ContextCorridorState.Links.Add(t_point8, t_point15, "");
             Link[] t_linkCodes4 = { t_link11, t_link7_point15, t_link50, t_link60 };
             Shape t_newShapeBase1 = ContextCorridorState.Shapes.Add(t_linkCodes4, "Pave4");
             Point t_pointSB1 = pointSB1; //Crown_SB point will be reused
-            Point t_pointSB2 = ContextCorridorState.Points.Add(dSign * ((double)vRightWidth + dLeftWideningWidth2), -dBaseDepth + ((double)vRightWidth + dLeftWideningWidth2) * dRightLaneSlope, "ETW_SB");
+            Point t_pointSB2 = ContextCorridorState.Points.Add(dSign * (vRightWidth + dLeftWideningWidth2), -dBaseDepth + (vRightWidth + dLeftWideningWidth2) * dRightLaneSlope, "ETW_SB");
             Link t_linkSB = ContextCorridorState.Links.Add(t_pointSB1, t_pointSB2, "SB");
             Link t_linkSB1 = ContextCorridorState.Links.Add(t_point13, t_pointSB1, "");
             Link t_linkSB2 = ContextCorridorState.Links.Add(t_point15, t_pointSB2, "");
             Link[] t_linkCodesSB = { t_link50, t_linkSB2, t_linkSB, t_linkSB1 };
             Shape t_newShapeBase2 = ContextCorridorState.Shapes.Add(t_linkCodesSB, CodesSpecific.Codes.Base.Code);
             Point t_point16 = point16; //Point-16 will be reused
-            Point t_point17 = ContextCorridorState.Points.Add(dSign * ((double)vRightWidth + dLeftWideningWidth2), -dSubbaseDepth + ((double)vRightWidth + dLeftWideningWidth2) * dRightSubbaseSlope, CodesSpecific.Codes.ETWSub.Code);
+            Point t_point17 = ContextCorridorState.Points.Add(dSign * (vRightWidth + dLeftWideningWidth2), -dSubbaseDepth + (vRightWidth + dLeftWideningWidth2) * dRightSubbaseSlope, CodesSpecific.Codes.ETWSub.Code);
             Link t_link10 = ContextCorridorState.Links.Add(t_point16, t_point17, new[] { CodesSpecific.Codes.Datum.Code, CodesSpecific.Codes.SubBase.Code, CodesSpecific.Codes.Subbase1.Code });
             Link t_link70 = ContextCorridorState.Links.Add(t_pointSB1, t_point16, "");
             Link t_link90 = ContextCorridorState.Links.Add(t_pointSB2, t_point17, "");
@@ -1213,19 +1213,19 @@ namespace C3DCzechSubassembly
             item.Access = ParamAccessType.Output;
             item.TypeInfo = TypeInfoDouble.Slope;
             item.DisplayName = ResourceLoader.LoadString(5517);
-            IParam p_item = p_paramsDouble.Add("Pave1 Depth", (double)vPave1Depth);
+            IParam p_item = p_paramsDouble.Add("Pave1 Depth", vPave1Depth);
             p_item.Access = ParamAccessType.Output;
             p_item.DisplayName = ResourceLoader.LoadString(5518);
-            p_item = p_paramsDouble.Add("Pave2 Depth", (double)vPave2Depth);
+            p_item = p_paramsDouble.Add("Pave2 Depth", vPave2Depth);
             p_item.Access = ParamAccessType.Output;
             p_item.DisplayName = ResourceLoader.LoadString(5519);
-            p_item = p_paramsDouble.Add("Pave3 Depth", (double)vPave3Depth);
+            p_item = p_paramsDouble.Add("Pave3 Depth", vPave3Depth);
             p_item.Access = ParamAccessType.Output;
             p_item.DisplayName = ResourceLoader.LoadString(5520);
-            p_item = p_paramsDouble.Add("Pave4 Depth", (double)vPave4Depth);
+            p_item = p_paramsDouble.Add("Pave4 Depth", vPave4Depth);
             p_item.Access = ParamAccessType.Output;
             p_item.DisplayName = ResourceLoader.LoadString(5521);
-            p_item = p_paramsDouble.Add("Base Depth", (double)vBaseDepth);
+            p_item = p_paramsDouble.Add("Base Depth", vBaseDepth);
             p_item.Access = ParamAccessType.Output;
             p_item.DisplayName = ResourceLoader.LoadString(5522);
             p_item = p_paramsDouble.Add("Left Outside Subbase Depth", dOutsideLeftSubbaseDepth);

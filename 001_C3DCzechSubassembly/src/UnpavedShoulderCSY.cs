@@ -1294,7 +1294,7 @@ namespace C3DCzechSubassembly
                         // FillHeight1 and the steeper-or-flatter second slope applies for the
                         // whole face.
                         ptTmp.Offset = oOrigin.Offset + ShoulderHingePoint.Offset + Math.Abs(vFillHeight1.Value / DaylightSlope) * vFlip;
-                        ptTmp.Elevation = oOrigin.Elevation + ShoulderHingePoint.Elevation - (double)vFillHeight1 - soil_V;
+                        ptTmp.Elevation = oOrigin.Elevation + ShoulderHingePoint.Elevation - vFillHeight1 - soil_V;
                         ptTmp.Station = ContextCorridorState.CurrentStation;
                         if (ContextCorridorState.IsAboveSurface(oSurfaceTarget, oAlignmentID, ptTmp) == true)
                         {
@@ -1822,7 +1822,7 @@ namespace C3DCzechSubassembly
                 oParam.DisplayName = "7507";
             }
 
-            oParam = oParams.Add("Fill_Height1", (double)vFillHeight1);
+            oParam = oParams.Add("Fill_Height1", vFillHeight1);
 
             if (oParam != null)
             {
@@ -1831,7 +1831,7 @@ namespace C3DCzechSubassembly
                 oParam.DisplayName = "7508";
             }
 
-            oParam = oParams.Add("Fill_Slope1", (double)vFillSlope1);
+            oParam = oParams.Add("Fill_Slope1", vFillSlope1);
 
             if (oParam != null)
             {
@@ -1840,7 +1840,7 @@ namespace C3DCzechSubassembly
                 oParam.DisplayName = "7509";
             }
 
-            oParam = oParams.Add("Fill_Slope2", (double)vFillSlope2);
+            oParam = oParams.Add("Fill_Slope2", vFillSlope2);
 
             if (oParam != null)
             {
