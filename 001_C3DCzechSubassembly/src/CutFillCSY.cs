@@ -30,7 +30,7 @@ namespace C3DCzechSubassembly
     {
         //输入参数
         #region define input parameters
-        private double BigDistanceForRay = 1000000;
+        private double BigDistanceForRay = Utility.BigDistance;
         /// <summary>
         /// Side sign for the surface tests: +1 on the right, -1 on the left. The tests take a local
         /// X and use this to place it on the correct side of the baseline.

@@ -60,15 +60,15 @@ namespace C3DCzechSubassembly
         private oCivil.Alignment oAlignment;
         private AcDb.ObjectId oAlignmentId;
         private oCivil.PointInMem oOrigin;
-        private oCivil.PointInMem[] Point = new oCivil.PointInMem[47];
+        private oCivil.PointInMem[] Point = new oCivil.PointInMem[PointSize];
 
         private double vOffsetPoint1ToMarkedPoint = 0.0;
         private oCivil.WidthOffsetTarget DitchAxisPosition;
         private oCivil.SlopeElevationTarget MedianDitchDepth;
         private oCivil.SlopeElevationTarget MedianDrainDepth;
-        private oCivil.Point[] corridorPoint = new oCivil.Point[47];
-        private oCivil.Link[] corridorLink = new oCivil.Link[71];
-        private oCivil.Shape[] corridorShape = new oCivil.Shape[15];
+        private oCivil.Point[] corridorPoint = new oCivil.Point[PointSize];
+        private oCivil.Link[] corridorLink = new oCivil.Link[LinkSize];
+        private oCivil.Shape[] corridorShape = new oCivil.Shape[ShapeSize];
 
         public static String EPS_Pave3 = "EPS_Pave3";
         public static String EPS_Pave4 = "EPS_Pave4";
@@ -909,7 +909,7 @@ namespace C3DCzechSubassembly
                                                                                     Point[40].Offset,
                                                                                     Point[40].Elevation,
                                                                                     Slope,
-                                                                                    1000000.0);
+                                                                                    Utility.BigDistance);
             // The helper returns the origin when there is no intersection, so a real intersection
             // exactly at (0,0) would be taken as a miss.
             if (ReturnPoint != AcGe.Point2d.Origin)
@@ -927,7 +927,7 @@ namespace C3DCzechSubassembly
                                                                                        Point[40].Offset,
                                                                                        Point[40].Elevation,
                                                                                        Slope,
-                                                                                       1000000.0);
+                                                                                       Utility.BigDistance);
                 if (ReturnPoint != AcGe.Point2d.Origin)
                 {
                     PaveStatus = Status.Pave2;
@@ -943,7 +943,7 @@ namespace C3DCzechSubassembly
                                                                                            Point[40].Offset,
                                                                                            Point[40].Elevation,
                                                                                            Slope,
-                                                                                           1000000.0);
+                                                                                           Utility.BigDistance);
                     if (ReturnPoint != AcGe.Point2d.Origin)
                     {
                         PaveStatus = Status.Pave3;
@@ -959,7 +959,7 @@ namespace C3DCzechSubassembly
                                                                                                Point[40].Offset,
                                                                                                Point[40].Elevation,
                                                                                                Slope,
-                                                                                               1000000.0);
+                                                                                               Utility.BigDistance);
                         if (ReturnPoint != AcGe.Point2d.Origin)
                         {
                             PaveStatus = Status.Pave4;
@@ -975,7 +975,7 @@ namespace C3DCzechSubassembly
                                                                                                    Point[40].Offset,
                                                                                                    Point[40].Elevation,
                                                                                                    Slope,
-                                                                                                   1000000.0);
+                                                                                                   Utility.BigDistance);
                             if (ReturnPoint != AcGe.Point2d.Origin)
                             {
                                 PaveStatus = Status.Base;
@@ -991,7 +991,7 @@ namespace C3DCzechSubassembly
                                                                                                        Point[40].Offset,
                                                                                                        Point[40].Elevation,
                                                                                                        Slope,
-                                                                                                       1000000.0);
+                                                                                                       Utility.BigDistance);
                                 if (ReturnPoint != AcGe.Point2d.Origin)
                                 {
                                     PaveStatus = Status.Subbase;
@@ -1218,10 +1218,10 @@ namespace C3DCzechSubassembly
         public void FindPoint17()
         {
             AcGe.Point2d A1 = new AcGe.Point2d(Point[16].Offset, Point[16].Elevation);
-            AcGe.Point2d A2 = new AcGe.Point2d(Point[16].Offset + 1000000, Point[16].Elevation + 1000000 * -vLayerEdgeSlopeLeft);
+            AcGe.Point2d A2 = new AcGe.Point2d(Point[16].Offset + Utility.BigDistance, Point[16].Elevation + Utility.BigDistance * -vLayerEdgeSlopeLeft);
 
             AcGe.Point2d B1 = new AcGe.Point2d(Point[41].Offset, Point[41].Elevation);
-            AcGe.Point2d B2 = new AcGe.Point2d(Point[41].Offset - 1000000, Point[41].Elevation + 1000000 * -dSubbaseSlopeLeft);
+            AcGe.Point2d B2 = new AcGe.Point2d(Point[41].Offset - Utility.BigDistance, Point[41].Elevation + Utility.BigDistance * -dSubbaseSlopeLeft);
 
             AcGe.Line2d da = new AcGe.Line2d(A1, A2);
             AcGe.Line2d db = new AcGe.Line2d(B1, B2);
@@ -1249,12 +1249,12 @@ namespace C3DCzechSubassembly
         public void FindPoint22()
         {
             AcGe.Point2d A1 = new AcGe.Point2d(Point[21].Offset, Point[21].Elevation);
-            AcGe.Point2d A2 = new AcGe.Point2d(Point[21].Offset + 1000000, Point[21].Elevation + 1000000 / dDrainSideSlope);
+            AcGe.Point2d A2 = new AcGe.Point2d(Point[21].Offset + Utility.BigDistance, Point[21].Elevation + Utility.BigDistance / dDrainSideSlope);
 
             AcGe.Point2d B1 = new AcGe.Point2d(Point[29].Offset, Point[29].Elevation);
             // The far end of this line takes its elevation from point 41 while its start is at
             // point 29, so its slope is not exactly dSubbaseSlopeRight.
-            AcGe.Point2d B2 = new AcGe.Point2d(Point[29].Offset - 1000000, Point[41].Elevation + 1000000 * dSubbaseSlopeRight);
+            AcGe.Point2d B2 = new AcGe.Point2d(Point[29].Offset - Utility.BigDistance, Point[41].Elevation + Utility.BigDistance * dSubbaseSlopeRight);
 
             AcGe.Line2d da = new AcGe.Line2d(A1, A2);
             AcGe.Line2d db = new AcGe.Line2d(B1, B2);
@@ -1274,7 +1274,7 @@ namespace C3DCzechSubassembly
                                                                                                         Point[29].Offset,
                                                                                                         Point[29].Elevation,
                                                                                                         dSubbaseSlopeRight,
-                                                                                                        1000000.0);
+                                                                                                        Utility.BigDistance);
                     if (ReturnPoint != AcGe.Point2d.Origin)
                     {
                         Point[22].Offset = ReturnPoint.X;
@@ -1312,7 +1312,7 @@ namespace C3DCzechSubassembly
                                                                                                            Point2.Offset,
                                                                                                            Point2.Elevation,
                                                                                                            Slope2,
-                                                                                                           1000000.0);
+                                                                                                           Utility.BigDistance);
             if (ReturnPoint != AcGe.Point2d.Origin)
             {
                 Intersection.Offset = ReturnPoint.X;
