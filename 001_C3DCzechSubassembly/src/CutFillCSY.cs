@@ -486,8 +486,7 @@ namespace C3DCzechSubassembly
                 return inPath;
             else if (startOffset < pointOnPath.X)       // Start offset is lager thann first point of offset path, need add a start point.
             {
-                Point begPt;
-                begPt = new Point();
+                Point begPt = new Point();
 
                 Point v0 = inPath.VertexAt(0);
                 Point v1 = inPath.VertexAt(1);
@@ -507,8 +506,7 @@ namespace C3DCzechSubassembly
                     Point v1 = inPath.VertexAt(index + 1);
                     if (v0.X <= startOffset && startOffset <= v1.X)
                     {
-                        Point startPt;
-                        startPt = new Point();
+                        Point startPt = new Point();
                         startPt.X = startOffset;
                         Double slope = (v1.Y - v0.Y) / (v1.X - v0.X);
                         startPt.Y = v0.Y - slope * (v0.X - startPt.X);
@@ -892,8 +890,7 @@ namespace C3DCzechSubassembly
         /// </summary>
         private void DrawFill()
         {
-            List<Point> ctrlPointList = new List<Point>();  // 控制点位置表
-            ctrlPointList = ConstructFillPoints();
+            List<Point> ctrlPointList = ConstructFillPoints();  // 控制点位置表
 
             // Offset Path
             SubassemblyPath fillPath = new SubassemblyPath();
@@ -1087,8 +1084,7 @@ namespace C3DCzechSubassembly
             pointlist.Clear();
 
             // Construct the daylight control point using vlist path.
-            Point curntPt = new Point();
-            curntPt = origin;
+            Point curntPt = origin;
             pointlist.Add(curntPt);
 
             // The vectors are re-added in reverse order from the origin, so the segment that

@@ -978,7 +978,7 @@ namespace C3DCzechSubassembly
 
             // Compute the subbase depth at the bottom of the travel lane
             double dDepth4 = SBSBPoint.Elevation - TMPL3.Elevation;
-            double dDepth1 = SBCPoint.Elevation - TMPL1.Elevation; ;
+            double dDepth1 = SBCPoint.Elevation - TMPL1.Elevation;
 
             // Update the output parameters table with our calculations
             ParamDoubleCollection paramDoubles = ContextCorridorState.ParamsDouble;

@@ -190,21 +190,18 @@ namespace C3DCzechSubassembly
         }
         public static System.Windows.Point ToWPFPoint(this Point2d pt)
         {
-            System.Windows.Point retVal = new System.Windows.Point(pt.X, pt.Y);
-            return retVal;
+            return new System.Windows.Point(pt.X, pt.Y);
         }
         public static Point2d ToAcadPoint(this System.Windows.Point pt)
         {
-            Point2d retVal = new Point2d(pt.X, pt.Y);
-            return retVal;
+            return new Point2d(pt.X, pt.Y);
         }
         /// <summary>
         /// Z is always 0.
         /// </summary>
         public static Point3d ToAcad3DPoint(this System.Windows.Point pt)
         {
-            Point3d retVal = new Point3d(pt.X, pt.Y, 0);
-            return retVal;
+            return new Point3d(pt.X, pt.Y, 0);
         }
         /// <summary>
         /// Station is not set and keeps the PointInMem default. X becomes the offset and Y becomes

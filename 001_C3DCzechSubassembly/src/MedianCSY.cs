@@ -1226,8 +1226,7 @@ namespace C3DCzechSubassembly
             AcGe.Line2d da = new AcGe.Line2d(A1, A2);
             AcGe.Line2d db = new AcGe.Line2d(B1, B2);
 
-            AcGe.Point2d[] P = new AcGe.Point2d[1];
-            P = da.IntersectWith(db);
+            AcGe.Point2d[] P = da.IntersectWith(db);
             if (P != null)
             {
                 Point[17].Offset = P[0].X;
@@ -1259,8 +1258,7 @@ namespace C3DCzechSubassembly
             AcGe.Line2d da = new AcGe.Line2d(A1, A2);
             AcGe.Line2d db = new AcGe.Line2d(B1, B2);
 
-            AcGe.Point2d[] P = new AcGe.Point2d[1];
-            P = da.IntersectWith(db);
+            AcGe.Point2d[] P = da.IntersectWith(db);
 
             if (P != null)
             {

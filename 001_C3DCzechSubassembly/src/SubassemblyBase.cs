@@ -143,7 +143,7 @@ namespace C3DCzechSubassembly
                 string paraNameInAtc = atcFileNameFieldInfo.GetValue(objectValue) as string;
 
 
-                var newValue = new object();
+                object newValue;
 
                 if (GenericTypeArgument == typeof(Int32))
                 {
@@ -195,10 +195,6 @@ namespace C3DCzechSubassembly
            
             foreach (var fieldInfo in fieldInfoList)
             {
-                // Not used by the check below, which compares against typeof(InputParameter<>)
-                // directly.
-                Type baseTypeInfo = typeof(InputParameter<>).GetGenericTypeDefinition();
-
                 try
                 {
                     // Throws InvalidOperationException for non-generic field types; the catch
@@ -229,7 +225,7 @@ namespace C3DCzechSubassembly
                 // Inputs must be loaded before DrawImplement so it sees current parameter values
                 // rather than defaults.
                 InitInputParameters();
-                DrawImplement(); ;
+                DrawImplement();
             }
             catch (SubassemblyException sex)
             {

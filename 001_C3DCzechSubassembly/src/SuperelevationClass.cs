@@ -43,7 +43,6 @@ namespace C3DCzechSubassembly
                         || criticalStation.StationType == SECriticalStationType.EndNormalCrownTangent
                         || criticalStation.StationType == SECriticalStationType.StartTransition
                         || criticalStation.StationType == SECriticalStationType.EndDevelopSuperelevation
-                        || criticalStation.StationType == SECriticalStationType.EndNormalCrownTangent
                         || criticalStation.StationType == SECriticalStationType.StartDevelopSuperelevation
                         )
                     {
@@ -51,8 +50,6 @@ namespace C3DCzechSubassembly
                             this.m_SEList[criticalStation.Station] = criticalStation;
                     }
                 }
-
-                double dDefaultSubbaseSlopeTemp = dDefaultSubbaseSlope;
 
                 // Length of the ramp on each side of the master station, in station units, over
                 // which the subbase slope runs linearly to or from zero.
@@ -124,13 +121,13 @@ namespace C3DCzechSubassembly
                         // result is -0.025 * 5 / 10 = -0.0125. It reaches zero at the master
                         // station.
                         if (dStation < dSEMasterStation - dRadius)
-                            dSubbaseSlope = dDefaultSubbaseSlopeTemp;
+                            dSubbaseSlope = dDefaultSubbaseSlope;
                         else
                         {
                             if (!bOutLaneSlopeIsZero)
-                                dSubbaseSlope = dDefaultSubbaseSlopeTemp;
+                                dSubbaseSlope = dDefaultSubbaseSlope;
                             else
-                                dSubbaseSlope = dDefaultSubbaseSlopeTemp * (dSEMasterStation - dStation) / dRadius;
+                                dSubbaseSlope = dDefaultSubbaseSlope * (dSEMasterStation - dStation) / dRadius;
                         }
                         return;
                     }
@@ -139,17 +136,17 @@ namespace C3DCzechSubassembly
                         if (dStation >= dSEMasterStation - dRadius)
                         {
                             if (!bOutLaneSlopeIsZero)
-                                dSubbaseSlope = dSlope * dDefaultSubbaseSlopeTemp;
+                                dSubbaseSlope = dSlope * dDefaultSubbaseSlope;
                             else
-                                dSubbaseSlope = dSlope * dDefaultSubbaseSlopeTemp * (dSEMasterStation - dStation) / dRadius;
+                                dSubbaseSlope = dSlope * dDefaultSubbaseSlope * (dSEMasterStation - dStation) / dRadius;
                         }
                         else  // free Area
                         {
                             // Away from the ramp, the subbase follows the lane slope's sign but is
                             // never flatter than the default. A lane slope of -0.01 with default
                             // 0.025 gives -0.025.
-                            if (Math.Abs(dLaneSlope) <= Math.Abs(dDefaultSubbaseSlopeTemp))
-                                dSubbaseSlope = Math.Abs(dDefaultSubbaseSlopeTemp) * (dLaneSlope < 0 ? -1 : 1);
+                            if (Math.Abs(dLaneSlope) <= Math.Abs(dDefaultSubbaseSlope))
+                                dSubbaseSlope = Math.Abs(dDefaultSubbaseSlope) * (dLaneSlope < 0 ? -1 : 1);
                             else
                                 dSubbaseSlope = dLaneSlope;
                         }
@@ -175,11 +172,11 @@ namespace C3DCzechSubassembly
                         // Mirror of the case before the station. At station 105 with master 100,
                         // the factor is 5 / 10 and grows away from the master.
                         if (dStation > dSEMasterStation + dRadius)
-                            dSubbaseSlope = dDefaultSubbaseSlopeTemp;
+                            dSubbaseSlope = dDefaultSubbaseSlope;
                         else
                         {
                             if (!bOutLaneSlopeIsZero)
-                                dSubbaseSlope = dDefaultSubbaseSlopeTemp;
+                                dSubbaseSlope = dDefaultSubbaseSlope;
                             else
                                 dSubbaseSlope = dDefaultSubbaseSlope * (dStation - dSEMasterStation) / dRadius;
                         }
@@ -190,14 +187,14 @@ namespace C3DCzechSubassembly
                         if (dStation <= dSEMasterStation + dRadius)
                         {
                             if (!bOutLaneSlopeIsZero)
-                                dSubbaseSlope = dSlope * dDefaultSubbaseSlopeTemp;
+                                dSubbaseSlope = dSlope * dDefaultSubbaseSlope;
                             else
-                                dSubbaseSlope = dSlope * dDefaultSubbaseSlopeTemp * (dStation - dSEMasterStation) / dRadius;
+                                dSubbaseSlope = dSlope * dDefaultSubbaseSlope * (dStation - dSEMasterStation) / dRadius;
                         }
                         else  // free Area
                         {
-                            if (Math.Abs(dLaneSlope) <= Math.Abs(dDefaultSubbaseSlopeTemp))
-                                dSubbaseSlope = Math.Abs(dDefaultSubbaseSlopeTemp) * (dLaneSlope < 0 ? -1 : 1);
+                            if (Math.Abs(dLaneSlope) <= Math.Abs(dDefaultSubbaseSlope))
+                                dSubbaseSlope = Math.Abs(dDefaultSubbaseSlope) * (dLaneSlope < 0 ? -1 : 1);
                             else
                                 dSubbaseSlope = dLaneSlope;
                         }

@@ -1352,11 +1352,10 @@ namespace C3DCzechSubassembly
                                 pts.Offset = oOrigin.Offset + ShoulderHingePoint.Offset;
                                 pts.Elevation = oOrigin.Elevation + ShoulderHingePoint.Elevation;
                                 pts.Station = ContextCorridorState.CurrentStation;
-                                bool flipBool = vFlip > 0.0 ? true : false;
-                                PointInMem ptss = new PointInMem();
+                                bool flipBool = vFlip > 0.0;
                                 // A slope that never meets the surface gives no height, so the
                                 // shoulder keeps its width.
-                                ptss = (PointInMem)ContextCorridorState.IntersectSurface(oSurfaceTarget, oAlignmentID,
+                                PointInMem ptss = (PointInMem)ContextCorridorState.IntersectSurface(oSurfaceTarget, oAlignmentID,
                                     pts, flipBool,
                                     DaylightSlope);
                                 double height = ptss == null ? 0.0 : pts.Elevation - ptss.Elevation;

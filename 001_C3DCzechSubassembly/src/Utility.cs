@@ -75,8 +75,7 @@ namespace C3DCzechSubassembly
             else
             {
 
-                bool oOffsetFixed = false;
-                oOffsetFixed = rwState.CurrentAlignmentIsOffsetAlignment & rwState.CurrentAssemblyOffsetIsFixed;
+                bool oOffsetFixed = rwState.CurrentAlignmentIsOffsetAlignment & rwState.CurrentAssemblyOffsetIsFixed;
 
                 oOrigin.Station = rwState.CurrentStation;
                 if (oOffsetFixed)
@@ -104,7 +103,7 @@ namespace C3DCzechSubassembly
             Autodesk.Civil.DatabaseServices.Surface surface = null;
             Alignment alignment = null;
 
-            double d1 = 0, d2 = 0; ;
+            double d1 = 0, d2 = 0;
             double dEl = 0.0;
 
             Database db = HostApplicationServices.WorkingDatabase;

@@ -42,9 +42,7 @@ namespace C3DCzechSubassembly
         /// </summary>
         private bool travelLaneWidthLess(double dDefinedWidth)
         {
-            double vv1 = this.m_dTravelLaneWidth;
-            double p1 = 1E-5;
-            if (dDefinedWidth + p1 > vv1)
+            if (dDefinedWidth + 1E-5 > this.m_dTravelLaneWidth)
                 return true;
             else
                 return false;
@@ -56,9 +54,7 @@ namespace C3DCzechSubassembly
         /// </summary>
         private bool radiusLess(double dDefinedRadius)
         {
-            double vv1 = this.m_dAlignmentRadius;
-            double p1 = 1E-5;
-            if (dDefinedRadius + p1 > vv1)
+            if (dDefinedRadius + 1E-5 > this.m_dAlignmentRadius)
                 return true;
             else
                 return false;
@@ -79,9 +75,8 @@ namespace C3DCzechSubassembly
         /// </summary>
         public bool initTableFromXmlFile()
         {
-            string wideningTableXmlFilePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
             // The CodeBase is a file URI; its local path gives the folder on Windows and elsewhere.
-            wideningTableXmlFilePath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
+            string wideningTableXmlFilePath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
             wideningTableXmlFilePath += "\\WideningTable.xml";
 
             if (File.GetLastWriteTimeUtc(wideningTableXmlFilePath).Equals(ConfigFileLastWriteTimeUtc))
