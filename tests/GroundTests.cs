@@ -103,15 +103,15 @@ namespace Tests
         }
 
         [Fact]
-        public void HasInterSectionRejectsAHitBeyondTheEndOfTheSegment()
+        public void HasIntersectionRejectsAHitBeyondTheEndOfTheSegment()
         {
             // The ground rises 1 in 1 and crosses the attachment elevation 3 outward.
             var cs = GroundState(out _, out var surface, -100, -3, 100, 197);
             var hit = new System.Windows.Point();
-            Assert.True(surface.HasInterSection(cs, new System.Windows.Point(0, 0), new System.Windows.Point(5, 0), ref hit));
+            Assert.True(surface.HasIntersection(cs, new System.Windows.Point(0, 0), new System.Windows.Point(5, 0), ref hit));
             Assert.Equal(3, hit.X, 9);
             Assert.Equal(0, hit.Y, 9);
-            Assert.False(surface.HasInterSection(cs, new System.Windows.Point(0, 0), new System.Windows.Point(2, 0), ref hit));
+            Assert.False(surface.HasIntersection(cs, new System.Windows.Point(0, 0), new System.Windows.Point(2, 0), ref hit));
         }
     }
 }

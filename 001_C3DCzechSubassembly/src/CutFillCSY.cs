@@ -268,7 +268,7 @@ namespace C3DCzechSubassembly
                 // This must follow OverrideInputParameters and precede drawing, because
                 // DrawBackslopeTopsoil reads oBackslopeElevation as a height relative to the
                 // origin.
-                SetCooridinateToLocal();
+                SetCoordinateToLocal();
 
                 switch (GetSaType())
                 {
@@ -296,7 +296,7 @@ namespace C3DCzechSubassembly
         /// </summary>
         private void WriteOutputParameters()
         {
-            ParamDoubleCollection daramD = ContextCorridorState.ParamsDouble;
+            ParamDoubleCollection doubleParams = ContextCorridorState.ParamsDouble;
             {
                 ParamDouble pd;
                 double sign = 1;
@@ -304,7 +304,7 @@ namespace C3DCzechSubassembly
                     sign = -1;
                 // On the left side the local X is negated so the reported offset carries the sign
                 // of the side; the origin offset is already absolute.
-                pd = daramD.Add("Daylight Offset", oOrigin.Offset + sign * oDaylightPoint.X);
+                pd = doubleParams.Add("Daylight Offset", oOrigin.Offset + sign * oDaylightPoint.X);
                 if (pd != null)
                 {
                     pd.Access = ParamAccessType.Write;
@@ -314,7 +314,7 @@ namespace C3DCzechSubassembly
             }
 
             {
-                ParamDouble pd = daramD.Add("Daylight Elevation", oOrigin.Elevation + oDaylightPoint.Y);
+                ParamDouble pd = doubleParams.Add("Daylight Elevation", oOrigin.Elevation + oDaylightPoint.Y);
                 if (pd != null)
                 {
                     pd.Access = ParamAccessType.Write;
@@ -329,7 +329,7 @@ namespace C3DCzechSubassembly
         /// lower than the origin is raised to the origin with a warning, so the relative height is
         /// never negative.
         /// </summary>
-        private void SetCooridinateToLocal()
+        private void SetCoordinateToLocal()
         {
             if (vDitchGutterBackslopeEdgeElevation.Value < oOrigin.Elevation)
             {
@@ -635,7 +635,7 @@ namespace C3DCzechSubassembly
                     Point interPt = new Point();
                     Point oDaylightPointTmp = new Point();
 
-                    if (ExtensionMethods.HasInterSection(oDaylightSurface, ContextCorridorState, daylightPt,
+                    if (ExtensionMethods.HasIntersection(oDaylightSurface, ContextCorridorState, daylightPt,
                      fillBottomPt, ref interPt, flip))
                     { 
                         if (vRoundingOption.Value == RoundingOption.Circular)
@@ -673,7 +673,7 @@ namespace C3DCzechSubassembly
                                     Point3d pt2 = tmpArc.GetPointAtParameter(sarg + 0.5);
 
                                     #region geometry check
-                                    if (ExtensionMethods.HasInterSection(oDaylightSurface, ContextCorridorState, new Point(pt1.X, pt1.Y),
+                                    if (ExtensionMethods.HasIntersection(oDaylightSurface, ContextCorridorState, new Point(pt1.X, pt1.Y),
                                          new Point(pt2.X, pt2.Y), ref oDaylightPointTmp))
                                     {
                                         bool isFind = false;
@@ -687,7 +687,7 @@ namespace C3DCzechSubassembly
                                             Point3d pt3 = tmpArc.GetPointAtParameter(darg);
                                             Point3d pt4 = tmpArc.GetPointAtParameter(darg + 0.01);
 
-                                            if (ExtensionMethods.HasInterSection(oDaylightSurface, ContextCorridorState, new Point(pt3.X, pt3.Y),
+                                            if (ExtensionMethods.HasIntersection(oDaylightSurface, ContextCorridorState, new Point(pt3.X, pt3.Y),
                                                  new Point(pt4.X, pt4.Y), ref oDaylightPointTmp))
                                             {
                                                 // 判断X坐标则判断出凸弧与凹弧
@@ -820,13 +820,13 @@ namespace C3DCzechSubassembly
             // they also get Bench. Rounding links keep their own code.
             for (int index = 2; index < vertexCount - 1; index++)
             {
-                if(!path.LinkCondeAt(index).Contains("Rounding"))
+                if(!path.LinkCodeAt(index).Contains("Rounding"))
                 {
                     path.SetLinkCode(index, $"{CodesSpecific.Codes.DaylightCut.Code}",false);
                 }
                 if (index % 2 != 0)
                 {
-                    if(!path.LinkCondeAt(index).Contains("Rounding"))
+                    if(!path.LinkCodeAt(index).Contains("Rounding"))
                         path.SetLinkCode(index, $"{CodesSpecific.Codes.Bench.Code}",false);
                 }
             }
@@ -958,7 +958,7 @@ namespace C3DCzechSubassembly
             // codes every non-rounding link as DaylightFill.
             for (int i = 0; i < vertexCountF; i++)
             {
-                if(!fillPath.LinkCondeAt(i).Contains("Rounding"))
+                if(!fillPath.LinkCodeAt(i).Contains("Rounding"))
                 {
                     fillPath.SetLinkCode(i, $"{CodesSpecific.Codes.DaylightFill.Code}",false);
                 }
@@ -1057,7 +1057,7 @@ namespace C3DCzechSubassembly
             // first slope point.
             for (updateIndex = 0; updateIndex < rayBaseIndex - 1; updateIndex++)
             {
-                if (ExtensionMethods.HasInterSection(oDaylightSurface, ContextCorridorState, pointlist[updateIndex],
+                if (ExtensionMethods.HasIntersection(oDaylightSurface, ContextCorridorState, pointlist[updateIndex],
                     pointlist[updateIndex + 1], ref intersectionPt, flip))
                 {
                     hasEvaluated = true;
@@ -1141,12 +1141,12 @@ namespace C3DCzechSubassembly
             ditchPath.Add(startPt);
             ditchPath.AddRelativeToPrevious(dit_bottomDepth / vToeDitchForeslopeSlope.Value, -dit_bottomDepth);
             // Just need extend the ditch-out to intersect with daylight surface!
-            double backslopeHorizSytOffset = BigDistanceForRay / (Math.Sqrt(1 + vToeDitchBackslopeSlope.Value * vToeDitchBackslopeSlope.Value));
-            double backslopeVertOffset = vToeDitchBackslopeSlope.Value * backslopeHorizSytOffset;
+            double backslopeHorizOffset = BigDistanceForRay / (Math.Sqrt(1 + vToeDitchBackslopeSlope.Value * vToeDitchBackslopeSlope.Value));
+            double backslopeVertOffset = vToeDitchBackslopeSlope.Value * backslopeHorizOffset;
 
             SubassemblyPath tmpPath = new SubassemblyPath();
             tmpPath.Add(ditchPath.VertexAt(1));
-            tmpPath.AddRelativeToPrevious(backslopeHorizSytOffset, backslopeVertOffset);
+            tmpPath.AddRelativeToPrevious(backslopeHorizOffset, backslopeVertOffset);
             tmpPath.TrimTo(oDaylightSurface, ContextCorridorState, flip);
 
             ditchPath.Add(tmpPath.VertexAt(1));
@@ -1155,10 +1155,10 @@ namespace C3DCzechSubassembly
             SubassemblyPath topSoilPath = ditchPath.GetOffsetPath(-vTopsoilDepth.Value);
 
             // make sure top soil path smaller than ditch foreslope.
-            SubassemblyPath arrayList = new SubassemblyPath();
-            arrayList.Add(prevPt);
-            arrayList.Add(startPt);
-            SubassemblyPath benchPath = arrayList.GetOffsetPath(-vTopsoilDepth.Value);
+            SubassemblyPath lastFillSegment = new SubassemblyPath();
+            lastFillSegment.Add(prevPt);
+            lastFillSegment.Add(startPt);
+            SubassemblyPath benchPath = lastFillSegment.GetOffsetPath(-vTopsoilDepth.Value);
 
             // The topsoil's first point is replaced with the end of the offset of the last fill
             // segment. This keeps the layer under the fill slope instead of starting inside the
@@ -1228,7 +1228,7 @@ namespace C3DCzechSubassembly
                 skeletonP = skeletonP.Add(outVec.GetNormal() * 50);
 
                 Point outReal_OffsetP = new Point(skeletonP.X, skeletonP.Y);
-                if (!ExtensionMethods.HasInterSection(oDaylightSurface, ContextCorridorState, prePt, outReal_OffsetP, ref interPt, flip))
+                if (!ExtensionMethods.HasIntersection(oDaylightSurface, ContextCorridorState, prePt, outReal_OffsetP, ref interPt, flip))
                 {
                     roundingCnt = rawPath.VertexCount;
                     return rawPath;
@@ -1266,7 +1266,7 @@ namespace C3DCzechSubassembly
                     Point3d pt2 = tmpArc.GetPointAtParameter(sarg + 0.5);
 
                     #region geometry check
-                    if (ExtensionMethods.HasInterSection(oDaylightSurface, ContextCorridorState, new Point(pt1.X, pt1.Y), 
+                    if (ExtensionMethods.HasIntersection(oDaylightSurface, ContextCorridorState, new Point(pt1.X, pt1.Y), 
                         new Point(pt2.X, pt2.Y), ref daylightPt))
                     {
                         bool isFind = false;
@@ -1280,7 +1280,7 @@ namespace C3DCzechSubassembly
                             Point3d pt3 = tmpArc.GetPointAtParameter(darg);
                             Point3d pt4 = tmpArc.GetPointAtParameter(darg + 0.01);
                          
-                            if (ExtensionMethods.HasInterSection(oDaylightSurface, ContextCorridorState, new Point(pt3.X, pt3.Y), 
+                            if (ExtensionMethods.HasIntersection(oDaylightSurface, ContextCorridorState, new Point(pt3.X, pt3.Y), 
                                 new Point(pt4.X, pt4.Y), ref daylightPt))
                             {
                                 // 判断X坐标则判断出凸弧与凹弧
@@ -1362,19 +1362,19 @@ namespace C3DCzechSubassembly
                 Point pStart = fillPath.VertexAt(index);
                 Point pEnd = fillPath.VertexAt(index + 1);
 
-                double vertex1, vertex2;
+                double t1, t2;
 
                 if (
-                FindParameter(pStart, pEnd, measurePt, length, out vertex1, out vertex2)
+                FindParameter(pStart, pEnd, measurePt, length, out t1, out t2)
                 )
                 {
-                    if (vertex1 >= 0 && vertex1 < 1)
+                    if (t1 >= 0 && t1 < 1)
                     {
-                        return new PointOnEdge() { VertexIndex = index, Parameter = vertex1 };
+                        return new PointOnEdge() { VertexIndex = index, Parameter = t1 };
                     }
-                    else if (vertex2 >= 0 && vertex2 < 1)
+                    else if (t2 >= 0 && t2 < 1)
                     {
-                        return new PointOnEdge() { VertexIndex = index, Parameter = vertex2 };
+                        return new PointOnEdge() { VertexIndex = index, Parameter = t2 };
                     }
                 }
             }
@@ -1430,26 +1430,26 @@ namespace C3DCzechSubassembly
                 Point pStart = oDaylightSurfaceLine.Points[index];
                 Point pEnd = oDaylightSurfaceLine.Points[index + 1];
 
-                double vertex1, vertex2;
+                double t1, t2;
 
                 if (
-                FindParameter(pStart, pEnd, measurePt, length, out vertex1, out vertex2)
+                FindParameter(pStart, pEnd, measurePt, length, out t1, out t2)
                 )
                 {
-                    if (vertex1 >= 0 && vertex1 < 1)
+                    if (t1 >= 0 && t1 < 1)
                     {
                         Point interSectP = new Point();
                         Vector interSectV = pEnd - pStart;
-                        interSectV = Vector.Multiply(vertex1, interSectV);
+                        interSectV = Vector.Multiply(t1, interSectV);
                         interSectP = pStart + interSectV;
 
                         return interSectP;
                     }
-                    else if (vertex2 >= 0 && vertex2 < 1)
+                    else if (t2 >= 0 && t2 < 1)
                     {
                         Point interSectP = new Point();
                         Vector interSectV = pEnd - pStart;
-                        interSectV = Vector.Multiply(vertex2, interSectV);
+                        interSectV = Vector.Multiply(t2, interSectV);
                         interSectP = pStart + interSectV;
 
                         return interSectP;

@@ -81,7 +81,7 @@ namespace C3DCzechSubassembly
         /// mirrored by flip. The returned intersection uses the same relative, flipped frame, so it
         /// can be compared directly with ps and pe.
         /// </summary>
-        public static bool HasInterSection(this Autodesk.Civil.DatabaseServices.Surface surface, Autodesk.Civil.Runtime.CorridorState corridorState, System.Windows.Point ps, System.Windows.Point pe, ref System.Windows.Point intersection,double flip)
+        public static bool HasIntersection(this Autodesk.Civil.DatabaseServices.Surface surface, Autodesk.Civil.Runtime.CorridorState corridorState, System.Windows.Point ps, System.Windows.Point pe, ref System.Windows.Point intersection,double flip)
         {
             double dX = 0;
             double dY = 0;
@@ -134,7 +134,7 @@ namespace C3DCzechSubassembly
         /// <summary>
         /// Same as the overload above with flip fixed at 1, so X is never mirrored.
         /// </summary>
-        public static bool HasInterSection(this Autodesk.Civil.DatabaseServices.Surface surface, Autodesk.Civil.Runtime.CorridorState corridorState, Point ps, Point pe, ref Point intersection)
+        public static bool HasIntersection(this Autodesk.Civil.DatabaseServices.Surface surface, Autodesk.Civil.Runtime.CorridorState corridorState, Point ps, Point pe, ref Point intersection)
         {
             double dX = 0;
             double dY = 0;

@@ -58,9 +58,9 @@ namespace C3DCzechSubassembly
                 InitializeInputParameterList();
             }
 
-            ParamLongCollection x = this.ContextCorridorState.ParamsLong;
-            ParamDoubleCollection y = this.ContextCorridorState.ParamsDouble;
-            ParamStringCollection z = this.ContextCorridorState.ParamsString;
+            ParamLongCollection paramsLong = this.ContextCorridorState.ParamsLong;
+            ParamDoubleCollection paramsDouble = this.ContextCorridorState.ParamsDouble;
+            ParamStringCollection paramsString = this.ContextCorridorState.ParamsString;
 
             foreach (var v in inputFieldList)
             {
@@ -73,8 +73,8 @@ namespace C3DCzechSubassembly
 
                 // Read through reflection because _atcName is private to InputParameter<T>;
                 // renaming that field breaks the lookup with a null FieldInfo.
-                FieldInfo atcFileNameFieldInfo = objectType.GetField("_atcName", BindingFlags.NonPublic | BindingFlags.Instance);
-                string paraNameInAtc = atcFileNameFieldInfo.GetValue(objectValue) as string;
+                FieldInfo atcNameFieldInfo = objectType.GetField("_atcName", BindingFlags.NonPublic | BindingFlags.Instance);
+                string paraNameInAtc = atcNameFieldInfo.GetValue(objectValue) as string;
 
 
                 FieldInfo defaultValueFieldInfo = objectType.GetField("_defaultValue",BindingFlags.Instance | BindingFlags.NonPublic);
@@ -82,19 +82,19 @@ namespace C3DCzechSubassembly
                  
                 if (GenericTypeArgument == typeof(Int32))
                {
-                    x.Add(paraNameInAtc, (int)newValue);
+                    paramsLong.Add(paraNameInAtc, (int)newValue);
                }
                else if (GenericTypeArgument == typeof(double))
                {
-                    y.Add(paraNameInAtc, (double)newValue);
+                    paramsDouble.Add(paraNameInAtc, (double)newValue);
                }
                 else if (GenericTypeArgument == typeof(string))
                 {
-                    z.Add(paraNameInAtc, (string)newValue);
+                    paramsString.Add(paraNameInAtc, (string)newValue);
                 }
                 else if (GenericTypeArgument.BaseType == typeof(Enum))
                 {
-                    x.Add(paraNameInAtc, (int)newValue);
+                    paramsLong.Add(paraNameInAtc, (int)newValue);
                 }
                 else
                 {
@@ -124,9 +124,9 @@ namespace C3DCzechSubassembly
                 InitializeInputParameterList();
             }
 
-            ParamLongCollection x = this.ContextCorridorState.ParamsLong;
-            ParamDoubleCollection y = this.ContextCorridorState.ParamsDouble;
-            ParamStringCollection z = this.ContextCorridorState.ParamsString;
+            ParamLongCollection paramsLong = this.ContextCorridorState.ParamsLong;
+            ParamDoubleCollection paramsDouble = this.ContextCorridorState.ParamsDouble;
+            ParamStringCollection paramsString = this.ContextCorridorState.ParamsString;
 
 
             foreach (var v in inputFieldList)
@@ -139,29 +139,29 @@ namespace C3DCzechSubassembly
                 var GenericTypeArgument = objectType.GetGenericArguments()[0];
 
 
-                FieldInfo atcFileNameFieldInfo = objectType.GetField("_atcName",BindingFlags.NonPublic | BindingFlags.Instance);
-                string paraNameInAtc = atcFileNameFieldInfo.GetValue(objectValue) as string;
+                FieldInfo atcNameFieldInfo = objectType.GetField("_atcName",BindingFlags.NonPublic | BindingFlags.Instance);
+                string paraNameInAtc = atcNameFieldInfo.GetValue(objectValue) as string;
 
 
                 object newValue;
 
                 if (GenericTypeArgument == typeof(Int32))
                 {
-                    newValue = x.Value(paraNameInAtc);
+                    newValue = paramsLong.Value(paraNameInAtc);
                 }
                 else if (GenericTypeArgument == typeof(double))
                 {
-                    newValue = y.Value(paraNameInAtc);
+                    newValue = paramsDouble.Value(paraNameInAtc);
                 }
                 else if (GenericTypeArgument == typeof(string))
                 {
-                    newValue = z.Value(paraNameInAtc);
+                    newValue = paramsString.Value(paraNameInAtc);
                 }
                 else if (GenericTypeArgument.BaseType == typeof(Enum))
                 {
                     // Enums are read back from the long collection as ints, the same way they were
                     // written.
-                    newValue = x.Value(paraNameInAtc);
+                    newValue = paramsLong.Value(paraNameInAtc);
                 }
                 else
                 {
@@ -227,11 +227,11 @@ namespace C3DCzechSubassembly
                 InitInputParameters();
                 DrawImplement();
             }
-            catch (SubassemblyException sex)
+            catch (SubassemblyException saex)
             {
                 // Subassembly exceptions keep their own error type; Civil and other exceptions are
                 // all reported as ApplicationError.
-                RecordError(sex.ErrorType, sex.Message);
+                RecordError(saex.ErrorType, saex.Message);
             }
             catch (Autodesk.Civil.CivilException cex)
             {

@@ -20,12 +20,12 @@ namespace C3DCzechSubassembly
         public System.Windows.Media.Matrix Transform { get; set; }
         private string _shapeCode;
 
-        private struct PathVetex
+        private struct PathVertex
         {
             public System.Windows.Point point;
             public string pointCode;
             public string linkCode;
-            public PathVetex(double x, double y) 
+            public PathVertex(double x, double y) 
             { 
                 point = new System.Windows.Point(x, y);
                 pointCode = "";
@@ -38,23 +38,23 @@ namespace C3DCzechSubassembly
         {
             return _vertexList[index].point;
         }
-        public string LinkCondeAt(int index)
+        public string LinkCodeAt(int index)
         {
             return _vertexList[index].linkCode;
         }
-        private List<PathVetex> _vertexList;
+        private List<PathVertex> _vertexList;
 
         public bool IsFilled { get; set;}
 
         public SubassemblyPath()
         {
-            _vertexList = new List<PathVetex>();
+            _vertexList = new List<PathVertex>();
             LinkDisplayMode = CorridorLinkDisplay.Normal;
         }
 
         public void Add(double x, double y)
         {
-            PathVetex newVertex = new PathVetex(x, y);
+            PathVertex newVertex = new PathVertex(x, y);
             _vertexList.Add(newVertex);
         }
 
@@ -70,22 +70,22 @@ namespace C3DCzechSubassembly
 
         public void AddRelativeToPrevious(double x, double y)
         {
-            PathVetex newVertex = new PathVetex(x,y);
+            PathVertex newVertex = new PathVertex(x,y);
             var prevPoint = VertexAt(VertexCount-1);
             newVertex.point.X += prevPoint.X;
             newVertex.point.Y += prevPoint.Y;
-            _vertexList.Add(new PathVetex(newVertex.point.X, newVertex.point.Y));
+            _vertexList.Add(new PathVertex(newVertex.point.X, newVertex.point.Y));
         }
 
         public void Add(System.Windows.Point pt)
         {
-            PathVetex newVertex = new PathVetex(pt.X, pt.Y);
+            PathVertex newVertex = new PathVertex(pt.X, pt.Y);
             _vertexList.Add(newVertex);
         }
 
         public void Add(System.Windows.Point pt, string linkCode)
         {
-            PathVetex newVertex = new PathVetex(pt.X, pt.Y);
+            PathVertex newVertex = new PathVertex(pt.X, pt.Y);
             newVertex.linkCode = linkCode;
             _vertexList.Add(newVertex);
         }
@@ -93,7 +93,7 @@ namespace C3DCzechSubassembly
         public void SetPointCode(int index, string code)
         {
             if (index < 0 || !( index < _vertexList.Count)) return;
-            PathVetex t = _vertexList[index];
+            PathVertex t = _vertexList[index];
             t.pointCode = code;
             _vertexList[index] = t;
         }
@@ -101,7 +101,7 @@ namespace C3DCzechSubassembly
         public void SetLinkCode(int index, string code)
         {
             if (index < 0 || !(index < _vertexList.Count)) return;
-            PathVetex t = _vertexList[index];
+            PathVertex t = _vertexList[index];
             t.linkCode = code;
             _vertexList[index] = t;
         }
@@ -114,11 +114,11 @@ namespace C3DCzechSubassembly
         // The drawing operation for current class
         public void Draw(CorridorState cs)
         {
-            List<PathVetex> transformedPoints = new List<PathVetex>();
-            foreach (PathVetex v in _vertexList)
+            List<PathVertex> transformedPoints = new List<PathVertex>();
+            foreach (PathVertex v in _vertexList)
             {
                 var newPoint = Transform.Transform(v.point);
-                PathVetex newVertex = new PathVetex(0.0, 0.0);
+                PathVertex newVertex = new PathVertex(0.0, 0.0);
                 newVertex.point = newPoint;
                 newVertex.linkCode = v.linkCode;
                 newVertex.pointCode = v.pointCode;
@@ -266,10 +266,10 @@ namespace C3DCzechSubassembly
                 System.Windows.Point ret = new System.Windows.Point();
                 // Segments are tested in order, so the first one crossing the surface wins and
                 // later vertices are dropped.
-                if (ExtensionMethods.HasInterSection(surface, corridorState, 
+                if (ExtensionMethods.HasIntersection(surface, corridorState, 
                     p, p1, ref ret, flip))
                 {
-                    List<PathVetex> newVertices = new List<PathVetex>();
+                    List<PathVertex> newVertices = new List<PathVertex>();
                     // Keeps vertices 0..i, the start of the crossing segment, with their codes.
                     for (int n = 0; n <= i; ++n)
                     {
@@ -277,7 +277,7 @@ namespace C3DCzechSubassembly
                     }
 
                     // Add the intersecion point as a last point
-                    PathVetex newVertex = new PathVetex(0.0, 0.0);
+                    PathVertex newVertex = new PathVertex(0.0, 0.0);
                     newVertex.point = ret;
                     newVertices.Add( newVertex );
 
@@ -291,7 +291,7 @@ namespace C3DCzechSubassembly
         internal System.Windows.Media.PointCollection GetPointCollection()
         {
             System.Windows.Media.PointCollection pts = new System.Windows.Media.PointCollection();
-            foreach (PathVetex v in _vertexList)
+            foreach (PathVertex v in _vertexList)
             {
                 pts.Add(v.point);
             }
@@ -301,7 +301,7 @@ namespace C3DCzechSubassembly
         internal void AddRange(System.Windows.Media.PointCollection newPoints)
         {
             foreach (var pt in newPoints) {
-                _vertexList.Add(new PathVetex(pt.X, pt.Y));
+                _vertexList.Add(new PathVertex(pt.X, pt.Y));
             }
         }
 
@@ -416,7 +416,7 @@ namespace C3DCzechSubassembly
             // The split point ends before and starts after, so the two halves meet there.
             for (int i = 0; i < VertexCount; ++i)
             {
-                PathVetex pt = _vertexList[i];
+                PathVertex pt = _vertexList[i];
                 if (i < poe.VertexIndex)
                 {
                     before._vertexList.Add(pt);
@@ -444,7 +444,7 @@ namespace C3DCzechSubassembly
         {
             for (int i = 0; i < _vertexList.Count; ++i)
             {
-                PathVetex pt = _vertexList[i];
+                PathVertex pt = _vertexList[i];
                 if( replaceOld)
                     pt.linkCode = code;
                 else
@@ -464,7 +464,7 @@ namespace C3DCzechSubassembly
         internal void SetLinkCode(int index, string code, bool replaceOld)
         {
             if (index < 0 || !(index < _vertexList.Count)) return;
-            PathVetex t = _vertexList[index];
+            PathVertex t = _vertexList[index];
             if( replaceOld)
                 t.linkCode = code;
             else
@@ -488,7 +488,7 @@ namespace C3DCzechSubassembly
         internal void SetPointCode(int index, string code, bool replaceOld)
         {
             if (index < 0 || !(index < _vertexList.Count)) return;
-            PathVetex t = _vertexList[index];
+            PathVertex t = _vertexList[index];
             if( replaceOld)
                 t.pointCode = code;
             else

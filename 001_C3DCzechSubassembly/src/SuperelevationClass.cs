@@ -53,7 +53,7 @@ namespace C3DCzechSubassembly
 
                 // Length of the ramp on each side of the master station, in station units, over
                 // which the subbase slope runs linearly to or from zero.
-                double dRadius = 10.0;
+                double dRampLength = 10.0;
 
                 //---求 current Slope-----------------------------------------
                 SuperelevationHelper sHelper = new SuperelevationHelper(oAlignment, dStation);
@@ -66,15 +66,15 @@ namespace C3DCzechSubassembly
                 double dMinDisStation = -1.0;
                 for (int i = 0; i < this.m_SEList.Count; ++i)
                 {
-                    SuperelevationCriticalStation criticalSTationItem = this.m_SEList.Values[i];
-                    if (criticalSTationItem.StationType == SECriticalStationType.EndNormalCrownTangent)
+                    SuperelevationCriticalStation criticalStationItem = this.m_SEList.Values[i];
+                    if (criticalStationItem.StationType == SECriticalStationType.EndNormalCrownTangent)
                     {
-                        if (dMinDisStation < 0 || Math.Abs(criticalSTationItem.Station - dStation) < dMinDisStation)
+                        if (dMinDisStation < 0 || Math.Abs(criticalStationItem.Station - dStation) < dMinDisStation)
                         {
-                            dMinDisStation = Math.Abs(criticalSTationItem.Station - dStation);
+                            dMinDisStation = Math.Abs(criticalStationItem.Station - dStation);
                             itemTargetIndex = i;
                         }
-                        if (criticalSTationItem.Station > dStation
+                        if (criticalStationItem.Station > dStation
                             && dMinDisStation > 0.0)
                         {
                             //考虑以较近点为主
@@ -88,10 +88,10 @@ namespace C3DCzechSubassembly
                 }
 
                 //---决定区段 between targetCritStation
-                SuperelevationCriticalStation dSESather = this.m_SEList.Values[itemTargetIndex];
+                SuperelevationCriticalStation dSEMaster = this.m_SEList.Values[itemTargetIndex];
 
                 //---------------check whether outer lane slope is zero---------------
-                sHelper = new SuperelevationHelper(oAlignment, dSESather.Station);
+                sHelper = new SuperelevationHelper(oAlignment, dSEMaster.Station);
                 double outLaneSlopeTemp = 0.0;
                 sHelper.OutLane(side, ref outLaneSlopeTemp);
                 bool bOutLaneSlopeIsZero = true;
@@ -100,7 +100,7 @@ namespace C3DCzechSubassembly
                 if (Math.Abs(outLaneSlopeTemp) > 0.0001)
                     bOutLaneSlopeIsZero = false;
 
-                double dSEMasterStation = dSESather.Station;
+                double dSEMasterStation = dSEMaster.Station;
                 if (dStation < dSEMasterStation)  //往后看
                 {
                     // Before the master station, the preceding critical station decides which case
@@ -120,25 +120,25 @@ namespace C3DCzechSubassembly
                         // With master 100, station 95, default -0.025 and a flat outer lane, the
                         // result is -0.025 * 5 / 10 = -0.0125. It reaches zero at the master
                         // station.
-                        if (dStation < dSEMasterStation - dRadius)
+                        if (dStation < dSEMasterStation - dRampLength)
                             dSubbaseSlope = dDefaultSubbaseSlope;
                         else
                         {
                             if (!bOutLaneSlopeIsZero)
                                 dSubbaseSlope = dDefaultSubbaseSlope;
                             else
-                                dSubbaseSlope = dDefaultSubbaseSlope * (dSEMasterStation - dStation) / dRadius;
+                                dSubbaseSlope = dDefaultSubbaseSlope * (dSEMasterStation - dStation) / dRampLength;
                         }
                         return;
                     }
                     else
                     {
-                        if (dStation >= dSEMasterStation - dRadius)
+                        if (dStation >= dSEMasterStation - dRampLength)
                         {
                             if (!bOutLaneSlopeIsZero)
                                 dSubbaseSlope = dSlope * dDefaultSubbaseSlope;
                             else
-                                dSubbaseSlope = dSlope * dDefaultSubbaseSlope * (dSEMasterStation - dStation) / dRadius;
+                                dSubbaseSlope = dSlope * dDefaultSubbaseSlope * (dSEMasterStation - dStation) / dRampLength;
                         }
                         else  // free Area
                         {
@@ -161,35 +161,35 @@ namespace C3DCzechSubassembly
 
                     //---求innerLane 横坡
                     sHelper = new SuperelevationHelper(oAlignment, dSENext.Station);
-                    double outLaneSlopePrev = 0.0;
-                    sHelper.OutLane(side, ref outLaneSlopePrev);
+                    double outLaneSlopeNext = 0.0;
+                    sHelper.OutLane(side, ref outLaneSlopeNext);
                     double dSlope = 1.0;
-                    if (outLaneSlopePrev > 0.0)
+                    if (outLaneSlopeNext > 0.0)
                         dSlope = -1.0;
 
                     if (dSENext.StationType == SECriticalStationType.StartDevelopSuperelevation)
                     {
                         // Mirror of the case before the station. At station 105 with master 100,
                         // the factor is 5 / 10 and grows away from the master.
-                        if (dStation > dSEMasterStation + dRadius)
+                        if (dStation > dSEMasterStation + dRampLength)
                             dSubbaseSlope = dDefaultSubbaseSlope;
                         else
                         {
                             if (!bOutLaneSlopeIsZero)
                                 dSubbaseSlope = dDefaultSubbaseSlope;
                             else
-                                dSubbaseSlope = dDefaultSubbaseSlope * (dStation - dSEMasterStation) / dRadius;
+                                dSubbaseSlope = dDefaultSubbaseSlope * (dStation - dSEMasterStation) / dRampLength;
                         }
                         return;
                     }
                     else
                     {
-                        if (dStation <= dSEMasterStation + dRadius)
+                        if (dStation <= dSEMasterStation + dRampLength)
                         {
                             if (!bOutLaneSlopeIsZero)
                                 dSubbaseSlope = dSlope * dDefaultSubbaseSlope;
                             else
-                                dSubbaseSlope = dSlope * dDefaultSubbaseSlope * (dStation - dSEMasterStation) / dRadius;
+                                dSubbaseSlope = dSlope * dDefaultSubbaseSlope * (dStation - dSEMasterStation) / dRampLength;
                         }
                         else  // free Area
                         {

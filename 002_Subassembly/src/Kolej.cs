@@ -30,9 +30,9 @@ namespace Subassembly
             {
                 if (File.Exists(codeFile))
                 {
-                    DateTime dllDatTime = File.GetLastWriteTime(dllFile);
-                    DateTime codeDatTime = File.GetLastWriteTime(codeFile);
-                    if (dllDatTime < codeDatTime) compileCode = true;
+                    DateTime dllDateTime = File.GetLastWriteTime(dllFile);
+                    DateTime codeDateTime = File.GetLastWriteTime(codeFile);
+                    if (dllDateTime < codeDateTime) compileCode = true;
                 }
             }
 
