@@ -241,21 +241,21 @@ namespace C3DCzechSubassembly
             double prevArcRadius = 0.0;
             try
             {
-                AlignmentEntity nextAlignEntity = oAlignment.Entities.EntityAtId(currentAlignEntity.EntityBefore);
+                AlignmentEntity prevAlignEntity = oAlignment.Entities.EntityAtId(currentAlignEntity.EntityBefore);
 
-                switch (nextAlignEntity.EntityType)
+                switch (prevAlignEntity.EntityType)
                 {
                     case AlignmentEntityType.Arc:
-                        AlignmentArc arc = (AlignmentArc)nextAlignEntity;
+                        AlignmentArc arc = (AlignmentArc)prevAlignEntity;
                         prevArcRadius = arc.Radius;
                         break;
                     case AlignmentEntityType.SpiralCurve:
-                        AlignmentSCS scs = (AlignmentSCS)nextAlignEntity;
+                        AlignmentSCS scs = (AlignmentSCS)prevAlignEntity;
                         AlignmentSubEntityArc arc2 = scs.Arc;
                         prevArcRadius = arc2.Radius;
                         break;
                     case AlignmentEntityType.SpiralSpiralCurve:
-                        AlignmentSSCSS ssccs = (AlignmentSSCSS)nextAlignEntity;
+                        AlignmentSSCSS ssccs = (AlignmentSSCSS)prevAlignEntity;
                         AlignmentSubEntityArc arc3 = ssccs.Arc;
                         prevArcRadius = arc3.Radius;
                         break;
@@ -720,10 +720,10 @@ namespace C3DCzechSubassembly
                     {
                         // After the third spiral, only the next curve can give widening, ramping
                         // in along Spiral4.
-                        double prevRadius13 = getNextArcRadius(alignEntity);
-                        if (prevRadius13 > 0.0)
+                        double nextRadius13 = getNextArcRadius(alignEntity);
+                        if (nextRadius13 > 0.0)
                         {
-                            arcRadius1 = prevRadius13;
+                            arcRadius1 = nextRadius13;
                             fRatio1 = (currentStation - spiral13.StartStation) / spiral13.Length;
                         }
                     }

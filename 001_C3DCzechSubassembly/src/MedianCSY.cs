@@ -506,8 +506,8 @@ namespace C3DCzechSubassembly
                 try
                 {
                     // The target is checked once here. If it is missing, or GetElevation throws,
-                    // it is set to null, so the later call at 538 only runs once a read has
-                    // succeeded.
+                    // it is set to null, so the later call for point 39 only runs once a read
+                    // has succeeded.
                     MedianDitchDepth =
                         elevTargets.Value("Median Ditch Depth");
                     try
@@ -1174,19 +1174,19 @@ namespace C3DCzechSubassembly
             // Row index is left layer times 6 plus right layer, so rows 0 to 35 cover every
             // left/right pair of layers that MP08 can land on. Example: left Base (4) and right
             // Pave2 (1) give row 25.
-            int pointPositonOfShape13L = (int)PaveStatusLeft * PaveLayerNum + (int)PaveStatusRight;
+            int shape13Row = (int)PaveStatusLeft * PaveLayerNum + (int)PaveStatusRight;
             // The second shape uses the same pair offset by 36, so it reads rows 36 to 71. The
             // table therefore needs LinkSize + 1 = 72 rows.
-            int pointPositonOfShape13R = (int)PaveStatusLeft * PaveLayerNum + (int)PaveStatusRight + 36;
+            int shape14Row = (int)PaveStatusLeft * PaveLayerNum + (int)PaveStatusRight + 36;
 
-            for (int i = 0; i < (LinkNumOfShape13And14[pointPositonOfShape13L]).Length; i++)
+            for (int i = 0; i < (LinkNumOfShape13And14[shape13Row]).Length; i++)
             {
-                shapeLinks.Add(corridorLink[LinkNumOfShape13And14[pointPositonOfShape13L][i]]);
+                shapeLinks.Add(corridorLink[LinkNumOfShape13And14[shape13Row][i]]);
             }
 
-            for (int i = 0; i < (LinkNumOfShape13And14[pointPositonOfShape13R]).Length; i++)
+            for (int i = 0; i < (LinkNumOfShape13And14[shape14Row]).Length; i++)
             {
-                shapeLinks2.Add(corridorLink[LinkNumOfShape13And14[pointPositonOfShape13R][i]]);
+                shapeLinks2.Add(corridorLink[LinkNumOfShape13And14[shape14Row][i]]);
             }
 
             corridorShape[13] = ContextCorridorState.Shapes.Add((oCivil.Link[])shapeLinks.ToArray(typeof(oCivil.Link)), shapeDescription[13]);

@@ -31,7 +31,7 @@ namespace C3DCzechSubassembly
         //target
         private WidthOffsetTarget LeftWidthTarget;
         /// <summary>
-        /// Stays null when no target is assigned or when not in DesignCheck mode. A null value
+        /// Stays null when no target is assigned or when not in Design mode. A null value
         /// makes the left lane slope come from superelevation instead.
         /// </summary>
         private SlopeElevationTarget LeftOutsideEleTarget;
@@ -362,8 +362,8 @@ namespace C3DCzechSubassembly
         /// Finds the radius that applies at the origin station and a factor from 0 to 1 for how
         /// much of the full widening applies there. The factor is 1 inside an arc. Across a spiral
         /// it scales by the fraction of the spiral's length. On a tangent it fades over 80 units
-        /// from the adjoining curve. A second radius and factor pair, dNextRadiusAdjust and
-        /// dPrevRadiusAdjust, covers a transition that touches another curve, and the larger
+        /// from the adjoining curve. A second radius and factor pair, dRadius2 and
+        /// dWideningAdjust2, covers a transition that touches another curve, and the larger
         /// resulting width wins. Both outputs are left untouched when the station has no entity.
         /// </summary>
         private void getWideningWidth(ref double dLeftWideningWidth, ref double dRightWideningWidth)
@@ -373,8 +373,8 @@ namespace C3DCzechSubassembly
             if (currentEntity == null) return;
             double dRadius = 0;
             double dWideningAdjust = 0;
-            double dPrevRadiusAdjust = 0;
-            double dNextRadiusAdjust = 0;
+            double dWideningAdjust2 = 0;
+            double dRadius2 = 0;
 
             switch (currentEntity.EntityType)
             {
@@ -408,9 +408,9 @@ namespace C3DCzechSubassembly
                         // end. For a 60-long spiral, 15 before its end gives 15 / 60 = 0.25.
                         dWideningAdjust = (spiral.EndStation - stationSearch) / spiral.Length;
 
-                        dNextRadiusAdjust = getNextArcRadius(currentEntity);
-                        if (dNextRadiusAdjust > 0)
-                            dPrevRadiusAdjust = (stationSearch - spiral.StartStation) / spiral.Length;
+                        dRadius2 = getNextArcRadius(currentEntity);
+                        if (dRadius2 > 0)
+                            dWideningAdjust2 = (stationSearch - spiral.StartStation) / spiral.Length;
                     }
                     break;
                 case AlignmentEntityType.CurveSpiralSpiral:
@@ -453,13 +453,13 @@ namespace C3DCzechSubassembly
                         dRadius = prevRadLine;
                         dWideningAdjust = (80.0 - (stationSearch - line.StartStation)) / 80.0;
                     }
-                    dNextRadiusAdjust = getNextArcRadius(currentEntity);
+                    dRadius2 = getNextArcRadius(currentEntity);
                     // Within 80 units before a following curve, a second width ramps up. At 20
                     // before the line's end the factor is (80 - 20) / 80 = 0.75. A line shorter
                     // than 160 can carry both ramps, and the larger width wins.
-                    if (dNextRadiusAdjust > 0 && (line.EndStation - stationSearch) < 80.0)
+                    if (dRadius2 > 0 && (line.EndStation - stationSearch) < 80.0)
                     {
-                        dPrevRadiusAdjust = (80.0 - (line.EndStation - stationSearch)) / 80.0;
+                        dWideningAdjust2 = (80.0 - (line.EndStation - stationSearch)) / 80.0;
                     }
                     break;
                 case AlignmentEntityType.LineSpiral:
@@ -500,10 +500,10 @@ namespace C3DCzechSubassembly
                         // following curve's widening ramps in over the same spiral.
                         dWideningAdjust = (aCurve.EndStation - stationSearch) / aCurve.Length;
                     }
-                    dNextRadiusAdjust = getNextArcRadius(currentEntity);
-                    if (dNextRadiusAdjust > 0)
+                    dRadius2 = getNextArcRadius(currentEntity);
+                    if (dRadius2 > 0)
                     {
-                        dPrevRadiusAdjust = (stationSearch - aCurve.StartStation) / aCurve.Length;
+                        dWideningAdjust2 = (stationSearch - aCurve.StartStation) / aCurve.Length;
                     }
 
                     break;
@@ -524,12 +524,12 @@ namespace C3DCzechSubassembly
                         AlignmentSubEntitySpiral spiral = scsIn.SpiralIn;
                         dWideningAdjust = (stationSearch - spiral.StartStation) / spiral.Length;
 
-                        // Before the arc, the preceding curve's radius is stored in the "next"
-                        // slot. Its factor falls from 1 at the spiral's start, so the two curves
+                        // Before the arc, the preceding curve's radius is the second radius. Its
+                        // factor falls from 1 at the spiral's start, so the two curves
                         // share the spiral the same way as in the outgoing cases.
-                        dNextRadiusAdjust = getPrevArcRadius(currentEntity);
-                        if (dNextRadiusAdjust > 0)
-                            dPrevRadiusAdjust = (spiral.EndStation - stationSearch) / spiral.Length;
+                        dRadius2 = getPrevArcRadius(currentEntity);
+                        if (dRadius2 > 0)
+                            dWideningAdjust2 = (spiral.EndStation - stationSearch) / spiral.Length;
                     }
                     break;
                 case AlignmentEntityType.SpiralCurveSpiral:
@@ -549,18 +549,18 @@ namespace C3DCzechSubassembly
                         AlignmentSubEntitySpiral spiral = scsOut.SpiralIn;
                         dWideningAdjust = (stationSearch - spiral.StartStation) / spiral.Length;
 
-                        dNextRadiusAdjust = getPrevArcRadius(currentEntity);
-                        if (dNextRadiusAdjust > 0)
-                            dPrevRadiusAdjust = (spiral.EndStation - stationSearch) / spiral.Length;
+                        dRadius2 = getPrevArcRadius(currentEntity);
+                        if (dRadius2 > 0)
+                            dWideningAdjust2 = (spiral.EndStation - stationSearch) / spiral.Length;
                     }
                     else
                     {
                         AlignmentSubEntitySpiral spiral = scsOut.SpiralOut;
                         dWideningAdjust = (spiral.EndStation - stationSearch) / spiral.Length;
 
-                        dNextRadiusAdjust = getNextArcRadius(currentEntity);
-                        if (dNextRadiusAdjust > 0)
-                            dPrevRadiusAdjust = (stationSearch - spiral.StartStation) / spiral.Length;
+                        dRadius2 = getNextArcRadius(currentEntity);
+                        if (dRadius2 > 0)
+                            dWideningAdjust2 = (stationSearch - spiral.StartStation) / spiral.Length;
                     }
                     break;
                 case AlignmentEntityType.SpiralCurveSpiralCurveSpiral:
@@ -578,9 +578,9 @@ namespace C3DCzechSubassembly
                         AlignmentSubEntitySpiral spiral = scscs.Spiral1;
                         dWideningAdjust = (stationSearch - spiral.StartStation) / spiral.Length;
 
-                        dNextRadiusAdjust = getPrevArcRadius(currentEntity);
-                        if (dNextRadiusAdjust > 0)
-                            dPrevRadiusAdjust = (spiral.EndStation - stationSearch) / spiral.Length;
+                        dRadius2 = getPrevArcRadius(currentEntity);
+                        if (dRadius2 > 0)
+                            dWideningAdjust2 = (spiral.EndStation - stationSearch) / spiral.Length;
                     }
                     else if (stationSearch <= arc1.EndStation)
                     {
@@ -599,9 +599,9 @@ namespace C3DCzechSubassembly
                         dWideningAdjust = (spiral.EndStation - stationSearch) / spiral.Length;
 
                         // calculate spiral at the top side
-                        dNextRadiusAdjust = arc2.Radius;
-                        if (dNextRadiusAdjust > 0)
-                            dPrevRadiusAdjust = (stationSearch - spiral.StartStation) / spiral.Length;
+                        dRadius2 = arc2.Radius;
+                        if (dRadius2 > 0)
+                            dWideningAdjust2 = (stationSearch - spiral.StartStation) / spiral.Length;
                     }
                     else if (stationSearch <= arc2.EndStation) //second arc
                     {
@@ -618,9 +618,9 @@ namespace C3DCzechSubassembly
                         AlignmentSubEntitySpiral spiral = scscs.Spiral3;
                         dWideningAdjust = (spiral.EndStation - stationSearch) / spiral.Length;
 
-                        dNextRadiusAdjust = getNextArcRadius(currentEntity);
-                        if (dNextRadiusAdjust > 0)
-                            dPrevRadiusAdjust = (stationSearch - spiral.StartStation) / spiral.Length;
+                        dRadius2 = getNextArcRadius(currentEntity);
+                        if (dRadius2 > 0)
+                            dWideningAdjust2 = (stationSearch - spiral.StartStation) / spiral.Length;
                     }
                     break;
                 case AlignmentEntityType.SpiralCurveSpiralSpiralCurveSpiral:
@@ -638,9 +638,9 @@ namespace C3DCzechSubassembly
                         AlignmentSubEntitySpiral spiral = scsscs.Spiral1;
                         dWideningAdjust = (stationSearch - spiral.StartStation) / spiral.Length;
 
-                        dNextRadiusAdjust = getPrevArcRadius(currentEntity);
-                        if (dNextRadiusAdjust > 0)
-                            dPrevRadiusAdjust = (spiral.EndStation - stationSearch) / spiral.Length;
+                        dRadius2 = getPrevArcRadius(currentEntity);
+                        if (dRadius2 > 0)
+                            dWideningAdjust2 = (spiral.EndStation - stationSearch) / spiral.Length;
                     }
                     else if (stationSearch <= scsscsArc1.EndStation) //first arc
                     {
@@ -673,9 +673,9 @@ namespace C3DCzechSubassembly
                         AlignmentSubEntitySpiral spiral = scsscs.Spiral4;
                         dWideningAdjust = (spiral.EndStation - stationSearch) / spiral.Length;
 
-                        dNextRadiusAdjust = getNextArcRadius(currentEntity);
-                        if (dNextRadiusAdjust > 0)
-                            dPrevRadiusAdjust = (stationSearch - spiral.StartStation) / spiral.Length;
+                        dRadius2 = getNextArcRadius(currentEntity);
+                        if (dRadius2 > 0)
+                            dWideningAdjust2 = (stationSearch - spiral.StartStation) / spiral.Length;
                     }
                     break;
                 case AlignmentEntityType.SpiralLine:
@@ -866,9 +866,9 @@ namespace C3DCzechSubassembly
             }
 
             // get adjusted widening width if any
-            if (dNextRadiusAdjust > 0 && dPrevRadiusAdjust > 0)
+            if (dRadius2 > 0 && dWideningAdjust2 > 0)
             {
-                m_wideningTable.set(vLeftOutsideTravelLaneWidth, dNextRadiusAdjust, dPrevRadiusAdjust);
+                m_wideningTable.set(vLeftOutsideTravelLaneWidth, dRadius2, dWideningAdjust2);
                 double dWideningWidth2 = m_wideningTable.getWideningWidth();
                 if (dLeftWideningWidth == 0 || dWideningWidth2 > dLeftWideningWidth)
                     dLeftWideningWidth = dWideningWidth2;
@@ -884,9 +884,9 @@ namespace C3DCzechSubassembly
             }
 
             // get adjusted widening width if any
-            if (dNextRadiusAdjust > 0 && dPrevRadiusAdjust > 0)
+            if (dRadius2 > 0 && dWideningAdjust2 > 0)
             {
-                m_wideningTable.set(vRightOutsideTravelLaneWidth, dNextRadiusAdjust, dPrevRadiusAdjust);
+                m_wideningTable.set(vRightOutsideTravelLaneWidth, dRadius2, dWideningAdjust2);
                 double dWideningWidth3 = m_wideningTable.getWideningWidth();
                 if (dRightWideningWidth == 0 || dWideningWidth3 > dRightWideningWidth)
                     dRightWideningWidth = dWideningWidth3;
@@ -918,7 +918,7 @@ namespace C3DCzechSubassembly
             if (ContextCorridorState.Mode == CorridorMode.Design //when we are constructing the corridor in proper mode
                 )
             {
-                // Targets are read only in DesignCheck mode. In any other mode all four targets
+                // Targets are read only in Design mode. In any other mode all four targets
                 // are null, and the section is drawn purely from the input values.
                 try
                 {
@@ -926,10 +926,10 @@ namespace C3DCzechSubassembly
                     LeftWidthTarget = paramsOffsetTarget.Value("Left Width");
 
                     // verify the Lane width is sufficicent
-                    double Offset = 0;
+                    double yOnTarget = 0;
                     double LeftOffset = 0;
-                    double RightOffset = 0;
-                    Utility.CalcOffsetToThisAlignment(oAlignmentId, oOrigin.Station, ref LeftWidthTarget, AlignmentSide.Both, ref LeftOffset, ref RightOffset, ref Offset);
+                    double xOnTarget = 0;
+                    Utility.CalcOffsetToThisAlignment(oAlignmentId, oOrigin.Station, ref LeftWidthTarget, AlignmentSide.Both, ref LeftOffset, ref xOnTarget, ref yOnTarget);
                     // The left width target must lie to the left of the origin, at a smaller
                     // offset. If it does not, a warning is recorded and the input width is kept.
                     // Otherwise the width becomes the distance to the target, so a target at -5.0
@@ -962,12 +962,10 @@ namespace C3DCzechSubassembly
                     RightWidthTarget = paramsOffsetTarget.Value("Right Width");
 
                     // verify the Lane width is sufficicent
-                    double Offset = 0;
-                    double LeftOffset = 0;
+                    double yOnTarget = 0;
+                    double xOnTarget = 0;
                     double RightOffset = 0;
-                    // The left and right output slots are passed swapped compared with the
-                    // left-side call, so RightOffset receives the value used for the right side.
-                    Utility.CalcOffsetToThisAlignment(oAlignmentId, oOrigin.Station, ref RightWidthTarget, AlignmentSide.Both, ref RightOffset, ref LeftOffset, ref Offset);
+                    Utility.CalcOffsetToThisAlignment(oAlignmentId, oOrigin.Station, ref RightWidthTarget, AlignmentSide.Both, ref RightOffset, ref xOnTarget, ref yOnTarget);
                     // The right target must lie at a greater offset than the origin.
                     if (RightOffset <= oOrigin.Offset)
                     {
@@ -1003,7 +1001,7 @@ namespace C3DCzechSubassembly
             if (ContextCorridorState.Mode == CorridorMode.Design //when we are constructing the corridor in proper mode
                 )
             {
-                // The alignment is opened only in DesignCheck mode. Outside that mode, widening
+                // The alignment is opened only in Design mode. Outside that mode, widening
                 // stays 0 and superelevation is not queried.
                 oAlignment = tm.GetObject(oAlignmentId, OpenMode.ForRead, false, false) as Alignment;
                 if (vWidening == Widening.Yes) getWideningWidth(ref dLeftWideningWidth, ref dRightWideningWidth);
@@ -1048,19 +1046,19 @@ namespace C3DCzechSubassembly
             double dSign = -1.0;
 
             // calculate subbase elevation difference
-            double dSubbaseLeftWidth = vSubbaseDepth;
+            double dLeftSubbaseThickness = vSubbaseDepth;
             // When the lane falls more steeply than the subbase bottom, the subbase is thickened
             // at the crown so that it keeps at least its set depth at the outer edge. With a lane
             // slope of -0.06, a subbase slope of -0.03, and a width of 4.25, the thickening is
             // 0.25 + 0.03 × 4.25 = 0.3775.
-            if (dLeftLaneSlope < dLeftSubbaseSlope) dSubbaseLeftWidth = vSubbaseDepth + 
+            if (dLeftLaneSlope < dLeftSubbaseSlope) dLeftSubbaseThickness = vSubbaseDepth + 
                     (dLeftSubbaseSlope - dLeftLaneSlope) * (vLeftWidth + dLeftWideningWidth);
-            double dSubbaseRightWidth = vSubbaseDepth;
-            if (dRightLaneSlope < dRightSubbaseSlope) dSubbaseRightWidth = vSubbaseDepth + 
+            double dRightSubbaseThickness = vSubbaseDepth;
+            if (dRightLaneSlope < dRightSubbaseSlope) dRightSubbaseThickness = vSubbaseDepth + 
                     (dRightSubbaseSlope - dRightLaneSlope) * (vRightWidth + dRightWideningWidth);
             // Both sides share the crown subbase point, so the thicker side sets the depth there.
-            double dSubbaseWidth = dSubbaseLeftWidth; // default it to left width, and if Right width is thicker then set to right width
-            if (dSubbaseLeftWidth < dSubbaseRightWidth) dSubbaseWidth = dSubbaseRightWidth;
+            double dSubbaseThickness = dLeftSubbaseThickness; // default it to the left thickness, and if the right one is thicker then use it
+            if (dLeftSubbaseThickness < dRightSubbaseThickness) dSubbaseThickness = dRightSubbaseThickness;
 
 
             // Cumulative depths below the crown. With the defaults they are 0.05, 0.10, 0.10,
@@ -1071,19 +1069,19 @@ namespace C3DCzechSubassembly
             double dPave3Depth = vPave1Depth + vPave2Depth + vPave3Depth;
             double dPave4Depth = vPave1Depth + vPave2Depth + vPave3Depth + vPave4Depth;
             double dBaseDepth = vPave1Depth + vPave2Depth + vPave3Depth + vPave4Depth + vBaseDepth;
-            double dSubbaseDepth = vPave1Depth + vPave2Depth + vPave3Depth + vPave4Depth + vBaseDepth + dSubbaseWidth;
+            double dSubbaseDepth = vPave1Depth + vPave2Depth + vPave3Depth + vPave4Depth + vBaseDepth + dSubbaseThickness;
 
             dSign = -1.0;
             // left width and added widening width
-            double dLeftWideningWidth2 = dLeftWideningWidth;
+            double dSideWideningWidth = dLeftWideningWidth;
             // Every layer boundary is offset down by its depth from the top line, so all pavement
             // and base layers keep the lane slope. Only the subbase bottom uses the subbase slope.
             Point point1 = ContextCorridorState.Points.Add(0.0, 0.0, CodesSpecific.Codes.Crown.Code);
             Point point2 = ContextCorridorState.Points.Add(0, 0, "");
-            Point point3 = ContextCorridorState.Points.Add(dSign * (vLeftWidth + dLeftWideningWidth2), (vLeftWidth + dLeftWideningWidth2) * dLeftLaneSlope, CodesSpecific.Codes.ETW.Code);
+            Point point3 = ContextCorridorState.Points.Add(dSign * (vLeftWidth + dSideWideningWidth), (vLeftWidth + dSideWideningWidth) * dLeftLaneSlope, CodesSpecific.Codes.ETW.Code);
             Link link1 = ContextCorridorState.Links.Add(point1, point3, new[] { CodesSpecific.Codes.Top.Code, CodesSpecific.Codes.Pave.Code });
             Point point4 = ContextCorridorState.Points.Add(0.0, -dPave1Depth, CodesSpecific.Codes.CrownPave2.Code);
-            Point point5 = ContextCorridorState.Points.Add(dSign * (vLeftWidth  + dLeftWideningWidth2) , -dPave1Depth + (vLeftWidth + dLeftWideningWidth2) * dLeftLaneSlope, CodesSpecific.Codes.ETWPave2.Code);
+            Point point5 = ContextCorridorState.Points.Add(dSign * (vLeftWidth  + dSideWideningWidth) , -dPave1Depth + (vLeftWidth + dSideWideningWidth) * dLeftLaneSlope, CodesSpecific.Codes.ETWPave2.Code);
             Link link9 = ContextCorridorState.Links.Add(point4, point5, CodesSpecific.Codes.Pave2.Code);
             Link link3 = ContextCorridorState.Links.Add(point1, point4, "");
             Link link4 = ContextCorridorState.Links.Add(point3, point5, "");
@@ -1092,7 +1090,7 @@ namespace C3DCzechSubassembly
             // edge back at the crown.
             Shape newShapePave1 = ContextCorridorState.Shapes.Add(linkCodes1, CodesSpecific.Codes.Pave1.Code);
             Point point10 = ContextCorridorState.Points.Add(0.0, -dPave2Depth, CodesSpecific.Codes.CrownPave3.Code);
-            Point point11 = ContextCorridorState.Points.Add(dSign * (vLeftWidth + dLeftWideningWidth2), -dPave2Depth + (vLeftWidth + dLeftWideningWidth2) * dLeftLaneSlope, CodesSpecific.Codes.ETWPave3.Code);
+            Point point11 = ContextCorridorState.Points.Add(dSign * (vLeftWidth + dSideWideningWidth), -dPave2Depth + (vLeftWidth + dSideWideningWidth) * dLeftLaneSlope, CodesSpecific.Codes.ETWPave3.Code);
             Link link2 = ContextCorridorState.Links.Add(point10, point11, CodesSpecific.Codes.Pave3.Code);
             Link link5 = ContextCorridorState.Links.Add(point4, point10, "");
             Link link6 = ContextCorridorState.Links.Add(point5, point11, "");
@@ -1101,14 +1099,14 @@ namespace C3DCzechSubassembly
             // Some point, link and shape codes here are literal strings instead of CodesSpecific
             // values. Renaming them changes what code sets and labels match.
             Point point7 = ContextCorridorState.Points.Add(0.0, -dPave3Depth, "Crown_Pave4");
-            Point point8 = ContextCorridorState.Points.Add(dSign * (vLeftWidth + dLeftWideningWidth2), -dPave3Depth + (vLeftWidth + dLeftWideningWidth2) * dLeftLaneSlope, "ETW_Pave4");
+            Point point8 = ContextCorridorState.Points.Add(dSign * (vLeftWidth + dSideWideningWidth), -dPave3Depth + (vLeftWidth + dSideWideningWidth) * dLeftLaneSlope, "ETW_Pave4");
             Link link11 = ContextCorridorState.Links.Add(point7, point8, "Pave4");
             Link link7 = ContextCorridorState.Links.Add(point10, point7, "");
             Link link8 = ContextCorridorState.Links.Add(point11, point8, "");
             Link[] linkCodes3 = { link2, link8, link11, link7 };
             Shape newShapePave3 = ContextCorridorState.Shapes.Add(linkCodes3, CodesSpecific.Codes.Pave3.Code);
             Point point13 = ContextCorridorState.Points.Add(0.0, -dPave4Depth, CodesSpecific.Codes.CrownBase.Code);
-            Point point15 = ContextCorridorState.Points.Add(dSign * (vLeftWidth + dLeftWideningWidth2), -dPave4Depth + (vLeftWidth + dLeftWideningWidth2) * dLeftLaneSlope, CodesSpecific.Codes.ETWBase.Code);
+            Point point15 = ContextCorridorState.Points.Add(dSign * (vLeftWidth + dSideWideningWidth), -dPave4Depth + (vLeftWidth + dSideWideningWidth) * dLeftLaneSlope, CodesSpecific.Codes.ETWBase.Code);
             Link link50 = ContextCorridorState.Links.Add(point13, point15, CodesSpecific.Codes.Base.Code);
             Link link60 = ContextCorridorState.Links.Add(point7, point13, "");
             Link link7_point15 = ContextCorridorState.Links.Add(point8, point15, "");
@@ -1117,14 +1115,14 @@ namespace C3DCzechSubassembly
             // follows it is coded as Base.
             Shape newShapeBase1 = ContextCorridorState.Shapes.Add(linkCodes4, "Pave4");
             Point pointSB1 = ContextCorridorState.Points.Add(0.0, -dBaseDepth, "Crown_SB");
-            Point pointSB2 = ContextCorridorState.Points.Add(dSign * (vLeftWidth + dLeftWideningWidth2), -dBaseDepth + (vLeftWidth + dLeftWideningWidth2) * dLeftLaneSlope, "ETW_SB");
+            Point pointSB2 = ContextCorridorState.Points.Add(dSign * (vLeftWidth + dSideWideningWidth), -dBaseDepth + (vLeftWidth + dSideWideningWidth) * dLeftLaneSlope, "ETW_SB");
             Link linkSB = ContextCorridorState.Links.Add(pointSB1, pointSB2, "SB");
             Link linkSB1 = ContextCorridorState.Links.Add(point13, pointSB1, "");
             Link linkSB2 = ContextCorridorState.Links.Add(point15, pointSB2, "");
             Link[] linkCodesSB = { link50, linkSB2, linkSB, linkSB1 };
             Shape newShapeBase2 = ContextCorridorState.Shapes.Add(linkCodesSB, CodesSpecific.Codes.Base.Code);
             Point point16 = ContextCorridorState.Points.Add(0.0, -dSubbaseDepth, CodesSpecific.Codes.CrownSub.Code);
-            Point point17 = ContextCorridorState.Points.Add(dSign * (vLeftWidth + dLeftWideningWidth2), -dSubbaseDepth + (vLeftWidth + dLeftWideningWidth2) * dLeftSubbaseSlope, CodesSpecific.Codes.ETWSub.Code);
+            Point point17 = ContextCorridorState.Points.Add(dSign * (vLeftWidth + dSideWideningWidth), -dSubbaseDepth + (vLeftWidth + dSideWideningWidth) * dLeftSubbaseSlope, CodesSpecific.Codes.ETWSub.Code);
             Link link10 = ContextCorridorState.Links.Add(point16, point17, new[] { CodesSpecific.Codes.Datum.Code, CodesSpecific.Codes.SubBase.Code, CodesSpecific.Codes.Subbase1.Code });
             Link link70 = ContextCorridorState.Links.Add(pointSB1, point16, "");
             Link link90 = ContextCorridorState.Links.Add(pointSB2, point17, "");
@@ -1135,53 +1133,53 @@ namespace C3DCzechSubassembly
             // its bottom. It differs from the input depth by the thickening minus the slope
             // difference across the width.
             double dOutsideLeftSubbaseDepth = pointSB2.Elevation - point17.Elevation;
-            double dOutsideLeftSubbaseDepth2 = pointSB1.Elevation - point16.Elevation;
+            double dInsideSubbaseDepth = pointSB1.Elevation - point16.Elevation;
             dSign = 1.0;
-            // dLeftWideningWidth2 is reused to hold the right widening width for the right side.
-            dLeftWideningWidth2 = dRightWideningWidth;
+            // dSideWideningWidth now holds the right widening width for the right side.
+            dSideWideningWidth = dRightWideningWidth;
             // The right side reuses the left side's crown points at every depth, so both sides
             // meet in single points and the shapes close against each other without gaps.
             Point t_point1 = point1; //Point1 will be reused
             Point t_point2 = ContextCorridorState.Points.Add(0.0, 0.0, "");
-            Point t_point3 = ContextCorridorState.Points.Add(dSign * (vRightWidth + dLeftWideningWidth2), (vRightWidth + dLeftWideningWidth2) * dRightLaneSlope, CodesSpecific.Codes.ETW.Code);
+            Point t_point3 = ContextCorridorState.Points.Add(dSign * (vRightWidth + dSideWideningWidth), (vRightWidth + dSideWideningWidth) * dRightLaneSlope, CodesSpecific.Codes.ETW.Code);
             Link t_link1 = ContextCorridorState.Links.Add(t_point1, t_point3, new[] { CodesSpecific.Codes.Top.Code, CodesSpecific.Codes.Pave.Code });
             Point t_point4 = point4; //Point4 will be reused
-            Point t_point5 = ContextCorridorState.Points.Add(dSign * (vRightWidth + dLeftWideningWidth2), -dPave1Depth + (vRightWidth + dLeftWideningWidth2) * dRightLaneSlope, CodesSpecific.Codes.ETWPave2.Code);
+            Point t_point5 = ContextCorridorState.Points.Add(dSign * (vRightWidth + dSideWideningWidth), -dPave1Depth + (vRightWidth + dSideWideningWidth) * dRightLaneSlope, CodesSpecific.Codes.ETWPave2.Code);
             Link t_link9 = ContextCorridorState.Links.Add(t_point4, t_point5, CodesSpecific.Codes.Pave2.Code);
             Link t_link3 = ContextCorridorState.Links.Add(t_point1, t_point4, "");
             Link t_link4 = ContextCorridorState.Links.Add(t_point3, t_point5, "");
             Link[] t_linkCodes1 = { t_link1, t_link4, t_link9, t_link3 };
             Shape t_newShapePave1 = ContextCorridorState.Shapes.Add(t_linkCodes1, CodesSpecific.Codes.Pave1.Code);
             Point t_point10 = point10; //point 10 will be reued
-            Point t_point11 = ContextCorridorState.Points.Add(dSign * (vRightWidth + dLeftWideningWidth2), -dPave2Depth + (vRightWidth + dLeftWideningWidth2) * dRightLaneSlope, CodesSpecific.Codes.ETWPave3.Code);
+            Point t_point11 = ContextCorridorState.Points.Add(dSign * (vRightWidth + dSideWideningWidth), -dPave2Depth + (vRightWidth + dSideWideningWidth) * dRightLaneSlope, CodesSpecific.Codes.ETWPave3.Code);
             Link t_link2 = ContextCorridorState.Links.Add(t_point10, t_point11, CodesSpecific.Codes.Pave3.Code);
             Link t_link5 = ContextCorridorState.Links.Add(t_point4, t_point10, "");
             Link t_link6 = ContextCorridorState.Links.Add(t_point5, t_point11, "");
             Link[] t_linkCodes2 = { t_link9, t_link6, t_link2, t_link5 };
             Shape t_newShapePave2 = ContextCorridorState.Shapes.Add(t_linkCodes2, CodesSpecific.Codes.Pave2.Code);
             Point t_point7 = point7; //Point-7 will be reused
-            Point t_point8 = ContextCorridorState.Points.Add(dSign * (vRightWidth + dLeftWideningWidth2), -dPave3Depth + (vRightWidth + dLeftWideningWidth2) * dRightLaneSlope, "ETW_Pave4");
+            Point t_point8 = ContextCorridorState.Points.Add(dSign * (vRightWidth + dSideWideningWidth), -dPave3Depth + (vRightWidth + dSideWideningWidth) * dRightLaneSlope, "ETW_Pave4");
             Link t_link11 = ContextCorridorState.Links.Add(t_point7, t_point8, "Pave4");
             Link t_link7 = ContextCorridorState.Links.Add(t_point10, t_point7, "");
             Link t_link8 = ContextCorridorState.Links.Add(t_point11, t_point8, "");
             Link[] t_linkCodes3 = { t_link2, t_link8, t_link11, t_link7 };
             Shape t_newShapePave3 = ContextCorridorState.Shapes.Add(t_linkCodes3, CodesSpecific.Codes.Pave3.Code);
             Point t_point13 = point13; //Point 13 will be reused
-            Point t_point15 = ContextCorridorState.Points.Add(dSign * (vRightWidth + dLeftWideningWidth2), -dPave4Depth + (vRightWidth + dLeftWideningWidth2) * dRightLaneSlope, CodesSpecific.Codes.ETWBase.Code);
+            Point t_point15 = ContextCorridorState.Points.Add(dSign * (vRightWidth + dSideWideningWidth), -dPave4Depth + (vRightWidth + dSideWideningWidth) * dRightLaneSlope, CodesSpecific.Codes.ETWBase.Code);
             Link t_link50 = ContextCorridorState.Links.Add(t_point13, t_point15, CodesSpecific.Codes.Base.Code);
             Link t_link60 = ContextCorridorState.Links.Add(t_point7, t_point13, "");
             Link t_link7_point15 = ContextCorridorState.Links.Add(t_point8, t_point15, "");
             Link[] t_linkCodes4 = { t_link11, t_link7_point15, t_link50, t_link60 };
             Shape t_newShapeBase1 = ContextCorridorState.Shapes.Add(t_linkCodes4, "Pave4");
             Point t_pointSB1 = pointSB1; //Crown_SB point will be reused
-            Point t_pointSB2 = ContextCorridorState.Points.Add(dSign * (vRightWidth + dLeftWideningWidth2), -dBaseDepth + (vRightWidth + dLeftWideningWidth2) * dRightLaneSlope, "ETW_SB");
+            Point t_pointSB2 = ContextCorridorState.Points.Add(dSign * (vRightWidth + dSideWideningWidth), -dBaseDepth + (vRightWidth + dSideWideningWidth) * dRightLaneSlope, "ETW_SB");
             Link t_linkSB = ContextCorridorState.Links.Add(t_pointSB1, t_pointSB2, "SB");
             Link t_linkSB1 = ContextCorridorState.Links.Add(t_point13, t_pointSB1, "");
             Link t_linkSB2 = ContextCorridorState.Links.Add(t_point15, t_pointSB2, "");
             Link[] t_linkCodesSB = { t_link50, t_linkSB2, t_linkSB, t_linkSB1 };
             Shape t_newShapeBase2 = ContextCorridorState.Shapes.Add(t_linkCodesSB, CodesSpecific.Codes.Base.Code);
             Point t_point16 = point16; //Point-16 will be reused
-            Point t_point17 = ContextCorridorState.Points.Add(dSign * (vRightWidth + dLeftWideningWidth2), -dSubbaseDepth + (vRightWidth + dLeftWideningWidth2) * dRightSubbaseSlope, CodesSpecific.Codes.ETWSub.Code);
+            Point t_point17 = ContextCorridorState.Points.Add(dSign * (vRightWidth + dSideWideningWidth), -dSubbaseDepth + (vRightWidth + dSideWideningWidth) * dRightSubbaseSlope, CodesSpecific.Codes.ETWSub.Code);
             Link t_link10 = ContextCorridorState.Links.Add(t_point16, t_point17, new[] { CodesSpecific.Codes.Datum.Code, CodesSpecific.Codes.SubBase.Code, CodesSpecific.Codes.Subbase1.Code });
             Link t_link70 = ContextCorridorState.Links.Add(t_pointSB1, t_point16, "");
             Link t_link90 = ContextCorridorState.Links.Add(t_pointSB2, t_point17, "");
@@ -1236,7 +1234,7 @@ namespace C3DCzechSubassembly
             p_item.DisplayName = ResourceLoader.LoadString(5524);
             // The crown subbase depth is shared by both sides, so its value is taken from the left
             // side's points.
-            p_item = p_paramsDouble.Add("Inside Subbase Depth", dOutsideLeftSubbaseDepth2);
+            p_item = p_paramsDouble.Add("Inside Subbase Depth", dInsideSubbaseDepth);
             p_item.Access = ParamAccessType.Output;
             p_item.DisplayName = ResourceLoader.LoadString(5525);
             #endregion

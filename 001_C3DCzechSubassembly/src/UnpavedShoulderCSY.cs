@@ -1716,9 +1716,9 @@ namespace C3DCzechSubassembly
                 /*Superelevation End*/
 
                 //Surface Name Input Check
-                double T1 = 0;
-                double T2 = 0;
-                double T3 = 0;
+                double dTargetOffset = 0;
+                double dXOnTarget = 0;
+                double dYOnTarget = 0;
 
                 try
                 {
@@ -1737,8 +1737,8 @@ namespace C3DCzechSubassembly
                 {
                     WidthOffsetTarget oTarget = paramsOffsetTarget.Value("Shoulder Width");
                     if (Utility.CalcOffsetToThisAlignment(oAlignmentID, ContextCorridorState.CurrentStation,
-                        ref oTarget, vSide.Value.ToAlignmentSide(), ref T1, ref T2, ref T3))
-                        vShoulderWidth.Value = Math.Abs(oOrigin.Offset - T1);
+                        ref oTarget, vSide.Value.ToAlignmentSide(), ref dTargetOffset, ref dXOnTarget, ref dYOnTarget))
+                        vShoulderWidth.Value = Math.Abs(oOrigin.Offset - dTargetOffset);
                 }
                 catch (Exception)
                 {
@@ -1751,9 +1751,9 @@ namespace C3DCzechSubassembly
                     WidthOffsetTarget oTarget = paramsOffsetTarget.Value(
                         "Position of drain axis in reference to Shoulder Hinge point");
                     if (Utility.CalcOffsetToThisAlignment(oAlignmentID, ContextCorridorState.CurrentStation,
-                        ref oTarget, vSide.Value.ToAlignmentSide(), ref T1, ref T2, ref T3))
+                        ref oTarget, vSide.Value.ToAlignmentSide(), ref dTargetOffset, ref dXOnTarget, ref dYOnTarget))
                         vPositionofDrainAxisinReferencetoShoulderHingepoint.Value =
-                            Math.Abs(oOrigin.Offset - T1) - vShoulderWidth.Value;
+                            Math.Abs(oOrigin.Offset - dTargetOffset) - vShoulderWidth.Value;
                 }
                 catch (Exception)
                 {
