@@ -213,13 +213,13 @@ namespace C3DCzechSubassembly
         {
             ParamLongCollection longParams = ContextCorridorState.ParamsLong;
 
-            ParamLong pl = longParams.Add("Daylight Surface", 1);
+            ParamLong pl = longParams.Add("Daylight Surface", (int)ParamLogicalNameType.Surface);
             pl.DisplayName = ResourceLoader.LoadString(1500);
 
-            pl = longParams.Add("Ditch Depth", 5);
+            pl = longParams.Add("Ditch Depth", (int)ParamLogicalNameType.ElevationTarget);
             pl.DisplayName = ResourceLoader.LoadString(1501);
 
-            pl = longParams.Add("Toe Ditch Depth", 5);
+            pl = longParams.Add("Toe Ditch Depth", (int)ParamLogicalNameType.ElevationTarget);
             pl.DisplayName = ResourceLoader.LoadString(1502);
         }
 

@@ -88,10 +88,10 @@ namespace C3DCzechSubassembly
             base.GetLogicalNames();
 
             ParamLongCollection paramLongs = ContextCorridorState.ParamsLong;
-            ParamLong p = paramLongs.Add("Width", 4);
+            ParamLong p = paramLongs.Add("Width", (int)ParamLogicalNameType.OffsetTarget);
             p.DisplayName = "5500";
 
-            p = paramLongs.Add("Outside Elevation", 5);
+            p = paramLongs.Add("Outside Elevation", (int)ParamLogicalNameType.ElevationTarget);
             p.DisplayName = "5501";
         }
 

@@ -1342,11 +1342,11 @@ namespace C3DCzechSubassembly
 
             // Add our parameters
             Runtime.ParamLongCollection paramColl = ContextCorridorState.ParamsLong;
-            Runtime.ParamLong param1 = paramColl.Add("Ditch Axis Position", 4);
+            Runtime.ParamLong param1 = paramColl.Add("Ditch Axis Position", (int)Runtime.ParamLogicalNameType.OffsetTarget);
             param1.DisplayName = "3048";
-            param1 = paramColl.Add("Median Ditch Depth", 5);
+            param1 = paramColl.Add("Median Ditch Depth", (int)Runtime.ParamLogicalNameType.ElevationTarget);
             param1.DisplayName = "3049";
-            param1 = paramColl.Add("Median Drain Depth", 5);
+            param1 = paramColl.Add("Median Drain Depth", (int)Runtime.ParamLogicalNameType.ElevationTarget);
             param1.DisplayName = "3050";
         }
     }

@@ -251,14 +251,14 @@ namespace C3DCzechSubassembly
         {
             base.GetLogicalNames();
 
-            ContextCorridorState.ParamsLong.Add("Daylight Surface", 1).DisplayName = "7500";
-            ContextCorridorState.ParamsLong.Add("Shoulder Width", 4).DisplayName = "7501";
+            ContextCorridorState.ParamsLong.Add("Daylight Surface", (int)ParamLogicalNameType.Surface).DisplayName = "7500";
+            ContextCorridorState.ParamsLong.Add("Shoulder Width", (int)ParamLogicalNameType.OffsetTarget).DisplayName = "7501";
             ContextCorridorState.ParamsLong.Add("Gutter Depth below Shoulder Hinge Point",
-                5).DisplayName = "7502";
+                (int)ParamLogicalNameType.ElevationTarget).DisplayName = "7502";
             ContextCorridorState.ParamsLong.Add(
                 "Position of drain axis in reference to Shoulder Hinge point",
-                4).DisplayName = "7503";
-            ContextCorridorState.ParamsLong.Add("Drain Depth", 5).DisplayName = "7504";
+                (int)ParamLogicalNameType.OffsetTarget).DisplayName = "7503";
+            ContextCorridorState.ParamsLong.Add("Drain Depth", (int)ParamLogicalNameType.ElevationTarget).DisplayName = "7504";
         }
 
         protected override void DrawImplement()
