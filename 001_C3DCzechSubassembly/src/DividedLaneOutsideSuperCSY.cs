@@ -25,7 +25,7 @@ namespace C3DCzechSubassembly
         private SlopeElevationTarget OutsideEleTarget;
         /// <summary>
         /// Looked up with the lane width, a curve radius and a ratio to get the extra width on
-        /// curves. Filled from an XML file when that load succeeds, otherwise from built-in values.
+        /// curves. Filled from an XML file when that load succeeds, otherwise left empty (no widening).
         /// </summary>
         wideningTable m_wideningTable;
         private SuperelevationClass m_superElevation;
@@ -72,7 +72,7 @@ namespace C3DCzechSubassembly
             vSubbaseDepth = new InputParameter<double>("SubbaseDepth", 0.25, ContextCorridorState);
 
             m_wideningTable = new wideningTable();
-            // Built-in table values are used only when the XML file cannot be loaded.
+            // When the XML file cannot be loaded the table is emptied, so no widening is added.
             if (!m_wideningTable.initTableFromXmlFile())
                 m_wideningTable.initWideningTable();
 

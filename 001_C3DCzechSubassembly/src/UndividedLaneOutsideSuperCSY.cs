@@ -109,8 +109,8 @@ namespace C3DCzechSubassembly
 
             //Initialize widening table
             m_wideningTable = new wideningTable();
-            // Prefer the table from the XML file. If that load fails, fall back to the built-in
-            // table so widening still works without the file.
+            // The table comes from the XML file. If that load fails, the table is emptied and no
+            // widening is added.
             if (!m_wideningTable.initTableFromXmlFile()) m_wideningTable.initWideningTable();
 
             //Initialize superelevation
