@@ -508,8 +508,7 @@ namespace C3DCzechSubassembly
                     // The target is checked once here. If it is missing, or GetElevation throws,
                     // it is set to null, so the later call for point 39 only runs once a read
                     // has succeeded.
-                    MedianDitchDepth =
-                        elevTargets.Value("Median Ditch Depth");
+                    MedianDitchDepth = elevTargets.Value("Median Ditch Depth");
                     try
                     {
                         MedianDitchDepth.GetElevation(oAlignmentId, oOrigin.Station);
@@ -529,8 +528,7 @@ namespace C3DCzechSubassembly
                 // acquiring the drain depth from the elevation target
                 try
                 {
-                    MedianDrainDepth =
-                        elevTargets.Value("Median Drain Depth");
+                    MedianDrainDepth = elevTargets.Value("Median Drain Depth");
                     try
                     {
                         MedianDrainDepth.GetElevation(oAlignmentId, oOrigin.Station);

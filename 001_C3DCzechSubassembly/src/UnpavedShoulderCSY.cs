@@ -1294,7 +1294,7 @@ namespace C3DCzechSubassembly
                         // FillHeight1 and the steeper-or-flatter second slope applies for the
                         // whole face.
                         ptTmp.Offset = oOrigin.Offset + ShoulderHingePoint.Offset + Math.Abs(vFillHeight1.Value / DaylightSlope) * vFlip;
-                        ptTmp.Elevation = oOrigin.Elevation + ShoulderHingePoint.Elevation - vFillHeight1 - soil_V;
+                        ptTmp.Elevation = oOrigin.Elevation + ShoulderHingePoint.Elevation - vFillHeight1.Value - soil_V;
                         ptTmp.Station = ContextCorridorState.CurrentStation;
                         if (ContextCorridorState.IsAboveSurface(oSurfaceTarget, oAlignmentID, ptTmp) == true)
                         {
@@ -1821,7 +1821,7 @@ namespace C3DCzechSubassembly
                 oParam.DisplayName = "7507";
             }
 
-            oParam = oParams.Add("Fill_Height1", vFillHeight1);
+            oParam = oParams.Add("Fill_Height1", vFillHeight1.Value);
 
             if (oParam != null)
             {
@@ -1830,7 +1830,7 @@ namespace C3DCzechSubassembly
                 oParam.DisplayName = "7508";
             }
 
-            oParam = oParams.Add("Fill_Slope1", vFillSlope1);
+            oParam = oParams.Add("Fill_Slope1", vFillSlope1.Value);
 
             if (oParam != null)
             {
@@ -1839,7 +1839,7 @@ namespace C3DCzechSubassembly
                 oParam.DisplayName = "7509";
             }
 
-            oParam = oParams.Add("Fill_Slope2", vFillSlope2);
+            oParam = oParams.Add("Fill_Slope2", vFillSlope2.Value);
 
             if (oParam != null)
             {
